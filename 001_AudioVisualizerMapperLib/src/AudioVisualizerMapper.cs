@@ -1,0 +1,79 @@
+using Contract.AudioVisualizerLib;
+using System;
+using System.IO;
+using System.IO.MemoryMappedFiles;
+
+namespace AudioVisualizerMapperLib
+{
+    /// <summary>
+    /// Passes a preview image between processes on one machine through a memory-mapped file; both
+    /// sides must run as users who resolve the same temp folder.
+    /// </summary>
+    public class AudioVisualizerMapper
+    {
+        private const string FILE = "2D49506F-96E3-410B-A73C-68A3CEE9830B";
+        private const string PREVIEW = "Preview";
+        private string FILEPATH = string.Empty;
+
+        #region Public Methodes
+        public AudioVisualizerMapper()
+        {
+            // The writer and the reader build this same path, so both reach the same file.
+            FILEPATH = System.IO.Path.GetTempPath() + FILE;
+        }
+
+        public void Write(PreviewImage previewImage)
+        {
+            // Nothing is written for a null or empty image, so any earlier contents stay in place.
+            if (null == previewImage || null == previewImage.ByteArrayImage || previewImage.ByteArrayImage.Length == 0)
+            {
+                return;
+            }
+            try
+            {
+                var length = previewImage.ByteArrayImage.Length;
+
+                // Create a memory-mapped file.
+                using (var mmFile = MemoryMappedFile.CreateFromFile(FILEPATH, FileMode.OpenOrCreate, PREVIEW, length))
+                {
+                    // Create a view of the file.
+                    using (var image = mmFile.CreateViewStream(0, length))
+                    {
+                        // Save image to memory-mapped file.
+                        image.Write(previewImage.ByteArrayImage, 0, length);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public bool Read(out PreviewImage img)
+        {
+            try
+            {
+                img = new PreviewImage();
+                // FileMode.Open makes the read fail and return false when nothing has been written
+                // yet.
+                using (var mmFile = MemoryMappedFile.CreateFromFile(FILEPATH, FileMode.Open, PREVIEW))
+                {
+                    using (var accessor = mmFile.CreateViewStream())
+                    {
+                        var buffer = new byte[accessor.Length];
+                        accessor.Read(buffer, 0, (int)accessor.Length);
+                        img.ByteArrayImage = buffer;
+                    }
+                }
+                return true;
+            }
+            catch (System.Exception)
+            {
+                // The out parameter must be assigned on every path, so callers get null here.
+                img = null;
+                return false;
+            }
+        }
+        #endregion
+    }
+}
