@@ -106,6 +106,35 @@ namespace Contract.AudioVisualizerLib
         AudioVisualizerStarted = 1,
 
         [EnumMember]
-        AudioVisualizerStopped = 2
+        AudioVisualizerStopped = 2,
+
+        /// <summary>
+        /// The values of <see cref="AVStatus.State"/>, which the visualizer program also reports:
+        /// 0 stops it, 1 runs it, 2 runs it while a listed application runs.
+        /// </summary>
+        [EnumMember]
+        AVDisable = 0,
+
+        [EnumMember]
+        AVEnable = 1,
+
+        [EnumMember]
+        AVIdle = 2,
+
+        /// <summary>
+        /// The service's view of the visualizer program: stopped, start requested, and the final
+        /// outcomes a client reports.
+        /// </summary>
+        [EnumMember]
+        Off = 3,
+
+        [EnumMember]
+        Startup = 4,
+
+        [EnumMember]
+        Failed = 5,
+
+        [EnumMember]
+        Successful = 6
     }
 }
