@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 namespace AudioVisualizerWrapperLib
@@ -20,7 +21,7 @@ namespace AudioVisualizerWrapperLib
             {
                 if (temp != null)
                 {
-                    instance = Module1.agn(temp);
+                    instance = Module1.ConstructVisualizer(temp);
                 }
                 else
                 {
@@ -45,41 +46,44 @@ namespace AudioVisualizerWrapperLib
 
         private void Destroy()
         {
-            ato();
+            DestroyVisualizer();
         }
 
         public unsafe void ResetAnimation(float step)
         {
-            Module1.agr(this._audioVisualizer, step);
+            Module1.SetVisualizerStep(this._audioVisualizer, step);
         }
 
         public unsafe void Stop()
         {
-            Module1.ags(this._audioVisualizer);
+            Module1.ShutdownVisualizer(this._audioVisualizer);
         }
 
         public unsafe void Update(int decay, int scale, int boost)
         {
-            Module1.agt(this._audioVisualizer, decay, scale, boost);
+            Module1.UpdateSpectrum(this._audioVisualizer, decay, scale, boost);
         }
 
         public unsafe void Render([MarshalAs(UnmanagedType.U1)] bool reactive)
         {
-            Module1.agy(this._audioVisualizer, reactive);
+            Module1.RenderFrame(this._audioVisualizer, reactive);
         }
 
         public unsafe void Apply()
         {
-            Module1.agz(this._audioVisualizer);
+            Module1.ShowFrame(this._audioVisualizer);
         }
 
         public unsafe Bitmap Preview()
         {
-            HBITMAP__ *temp = Module1.aha(this._audioVisualizer);
-            Bitmap __return = Bitmap.FromHbitmap((IntPtr)(void*)temp);
-            // The GDI handle stays with the caller after FromHbitmap, so it is deleted once the
+            HBITMAP__ *temp = Module1.PreviewBitmap(this._audioVisualizer);
+            Bitmap __return = new Bitmap(256, 64, PixelFormat.Format32bppRgb);
+            BitmapData bits = __return.LockBits(new Rectangle(0, 0, 256, 64), ImageLockMode.WriteOnly, PixelFormat.Format32bppRgb);
+            Buffer.MemoryCopy(temp, (void*)bits.Scan0, 65536, 65536);
+            __return.UnlockBits(bits);
+            // The pixel block stays with the caller after the copy, so it is freed once the
             // Bitmap exists.
-            Module1.DeleteObject((void*)temp);
+            Module1.delete((void*)temp, 65536u);
             return __return;
         }
 
@@ -88,10 +92,10 @@ namespace AudioVisualizerWrapperLib
         {
             if (disposing)
             {
-                ato();
+                DestroyVisualizer();
                 return;
             }
-            ato();
+            DestroyVisualizer();
         }
 
         public void Dispose()
