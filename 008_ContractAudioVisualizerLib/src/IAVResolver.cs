@@ -16,5 +16,10 @@ namespace Contract.AudioVisualizerLib
         bool SetAVVisualization(AVVisualization vs);
         bool SetAVBackground(AVBackground bg);
         bool SetAVProperties(AVProperties props);
+
+        /// <summary>
+        /// Removes the stored configuration.
+        /// </summary>
+        bool DeleteAll();
     }
 }
