@@ -1,6 +1,6 @@
 // Stand-in for the host service's own services (Common.Host), which are outside this project: starting a program
-// as the signed-in user, the system's power and session events, the service's status and the application
-// notifications. Each event source has a Raise method for the example host to call.
+// as the signed-in user (under Mono through the runtime), the system's power and session events, the service's
+// status and the application notifications. Each event source has a Raise method for the example host to call.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -14,7 +14,9 @@ namespace Common.Host
     }
 
     /// <summary>
-    /// Starts the program as this process's user; under Mono a managed program is started through `mono`.
+    /// Starts the program as this process's user. Under Mono a managed program runs in the runtime, and Mono names
+    /// a process after its executable file: the program is started through a copy of the runtime named after it,
+    /// so that its process is found by the program's name, as on Windows.
     /// </summary>
     public class ProcessExtensions : IProcessExtensions
     {
@@ -23,16 +25,32 @@ namespace Common.Host
             if (!File.Exists(appPath))
                 return false;
 
-            bool mono = Type.GetType("Mono.Runtime") != null;
             var info = new ProcessStartInfo
             {
-                FileName = mono ? "mono" : appPath,
-                Arguments = mono ? $"\"{appPath}\" {cmdLine}" : cmdLine ?? "",
+                FileName = appPath,
+                Arguments = cmdLine ?? "",
                 WorkingDirectory = workDir ?? Path.GetDirectoryName(appPath),
                 UseShellExecute = false,
                 CreateNoWindow = !visible
             };
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                info.FileName = NamedRuntime(Path.GetFileNameWithoutExtension(appPath));
+                info.Arguments = $"\"{appPath}\" {cmdLine}";
+            }
             return Process.Start(info) != null;
+        }
+
+        private static string NamedRuntime(string name)
+        {
+            string runtime = Process.GetCurrentProcess().MainModule.FileName;
+            string copy = Path.Combine(Path.GetTempPath(), "named-runtimes", name);
+            if (!File.Exists(copy) || new FileInfo(copy).Length != new FileInfo(runtime).Length)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(runtime, copy, true);
+            }
+            return copy;
         }
     }
 
