@@ -4,6 +4,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using Microsoft.Win32;
 
 namespace Common.Host
@@ -33,12 +35,17 @@ namespace Common.Host
                 UseShellExecute = false,
                 CreateNoWindow = !visible
             };
-            if (Type.GetType("Mono.Runtime") != null)
-            {
-                info.FileName = NamedRuntime(Path.GetFileNameWithoutExtension(appPath));
-                info.Arguments = $"\"{appPath}\" {cmdLine}";
-            }
-            return Process.Start(info) != null;
+            if (Type.GetType("Mono.Runtime") == null)
+                return Process.Start(info) != null;
+
+            string name = Path.GetFileNameWithoutExtension(appPath);
+            info.FileName = NamedRuntime(name);
+            info.Arguments = $"\"{appPath}\" {cmdLine}";
+            Process process = Process.Start(info);
+            // As on Windows, the program is known by its name when this returns: wait for the child's exec.
+            for (int i = 0; i < 200 && !process.HasExited && !Process.GetProcessesByName(name).Any(p => p.Id == process.Id); i++)
+                Thread.Sleep(5);
+            return true;
         }
 
         private static string NamedRuntime(string name)
