@@ -1,0 +1,16 @@
+using System.Configuration;
+
+namespace AudioVisualizerCommonLib
+{
+    /// <summary>
+    /// Where the settings service is, from the host program's appSettings: "uri" is its base address and
+    /// "signalr_route" its SignalR path (the same keys as the visualizer program's). Without them, the example
+    /// service host's defaults.
+    /// </summary>
+    internal static class ServiceSettings
+    {
+        public static string BaseUri => ConfigurationManager.AppSettings["uri"] ?? "http://localhost:8080/";
+
+        public static string SignalRRoute => ConfigurationManager.AppSettings["signalr_route"] ?? "signalr";
+    }
+}
