@@ -138,13 +138,13 @@ namespace AudioVisualizerViewModelsLib
         }
 
         /// <summary>
-        /// Only Paused marks the preview as stopped; every other status clears PreviewStopped.
+        /// Only AVIdle (the program stopped visualizing) marks the preview as stopped; every other status clears PreviewStopped.
         /// </summary>
         private void AudioVisualizerHub_OnAVChanged(AVStatusEnum obj)
         {
             if (AVPreviewModel != null)
             {
-                AVPreviewModel.PreviewStopped = (obj == AVStatusEnum.Paused);
+                AVPreviewModel.PreviewStopped = (obj == AVStatusEnum.AVIdle);
             }
         }
 

@@ -125,7 +125,7 @@ namespace AudioVisualizerViewModelsLib
         private void AudioVisualizerViewModel_OnPostFirstSyncComplete()
         {
             avPreviewViewModel.AVPreviewModel.PreviewStopped = 
-                audioVisualizerClient.GetAudioVisualizerPreviewStatus() == AVStatusEnum.Disabled;
+                audioVisualizerClient.GetAudioVisualizerPreviewStatus() == AVStatusEnum.Off;
         }
 
         public void Initialize()
@@ -158,11 +158,11 @@ namespace AudioVisualizerViewModelsLib
         }
 
         /// <summary>
-        /// Only an Enabled notification triggers a reload; any other status is ignored.
+        /// Only an AVEnable notification triggers a reload; any other status is ignored.
         /// </summary>
         private async void AudioVisualizerHub_OnAVChanged(AVStatusEnum obj)
         {
-            if (obj != AVStatusEnum.Enabled)
+            if (obj != AVStatusEnum.AVEnable)
             {
                 return;
             }
@@ -237,7 +237,7 @@ namespace AudioVisualizerViewModelsLib
                 AVPreviewViewModel.AVPreviewModel = new AVPreviewModel
                 {
                     State = model.Preview.State == 1,
-                    PreviewStopped =  audioVisualizerClient.GetAudioVisualizerPreviewStatus() == AVStatusEnum.Disabled
+                    PreviewStopped =  audioVisualizerClient.GetAudioVisualizerPreviewStatus() == AVStatusEnum.Off
                 };
                 if (!model.Visualization.ColorStops.Any())
                 {
