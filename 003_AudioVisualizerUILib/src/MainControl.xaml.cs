@@ -93,7 +93,8 @@ namespace AudioVisualizerUILib
         {
             // isLoading guards against re-entry while the history is being updated, and index -1
             // is skipped because the unload handler clears the selection that way.
-            if (sender is TabControl && (sender as TabControl).SelectedIndex != -1 && !isLoading)
+            // Selection changes of the sections' lists bubble up to here too: they are not tab changes.
+            if (sender is TabControl && e.OriginalSource == sender && (sender as TabControl).SelectedIndex != -1 && !isLoading)
             {
                 isLoading = true;
                 UpdatePluginHistory();
@@ -149,6 +150,8 @@ namespace AudioVisualizerUILib
             this.SelectedTab = -1;
             // Dropping the view model makes the next Loaded build new client, hub and SDK
             // connections rather than reusing stopped ones.
+            // Its sections let go of their events and stop the preview timer first.
+            this.objAudioVisualizerVM?.UnLoadedCommand.Execute(null);
             this.objAudioVisualizerVM = null;
             _audioVisualizerClient = null;
             if (_audioVisualizerHub != null)
