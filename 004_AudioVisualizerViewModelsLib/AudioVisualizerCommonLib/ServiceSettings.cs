@@ -9,7 +9,7 @@ namespace AudioVisualizerCommonLib
     /// </summary>
     internal static class ServiceSettings
     {
-        public static string BaseUri => ConfigurationManager.AppSettings["uri"] ?? "http://localhost:8080/";
+        public static string BaseUri => ConfigurationManager.AppSettings["uri"] ?? "http://127.0.0.1:8731/";
 
         public static string SignalRRoute => ConfigurationManager.AppSettings["signalr_route"] ?? "signalr";
     }
