@@ -181,13 +181,13 @@ namespace AudioVisualizerApp
             {
                 switch (AudioVisualizer.Status.State)
                 {
-                    case AVStatusEnum.AVDisable:
+                    case (uint)AVStatusEnum.AVDisable:
                         await Stop();
                         break;
-                    case AVStatusEnum.AVEnable:
+                    case (uint)AVStatusEnum.AVEnable:
                         await Start();
                         break;
-                    case AVStatusEnum.AVIdle:
+                    case (uint)AVStatusEnum.AVIdle:
                         await EvaluateAppsRunningInBG();
                         break;
                     default: break;
@@ -200,7 +200,7 @@ namespace AudioVisualizerApp
         {
             if (AudioVisualizer == null || Updating) return false;
 
-            if (AudioVisualizer.Status != null && AudioVisualizer.Status.State != AVStatusEnum.AVIdle) return false;
+            if (AudioVisualizer.Status != null && AudioVisualizer.Status.State != (uint)AVStatusEnum.AVIdle) return false;
             var apps = AudioVisualizer.Status.Applications;
             if (apps == null) return false;
 
@@ -323,7 +323,7 @@ namespace AudioVisualizerApp
         private void PreviewTimer_Tick(object sender, EventArgs e)
         {
             if (AudioVisualizer == null || Updating) return;
-            if (AudioVisualizer.Preview.State == AVStatusEnum.AVDisable) return;
+            if (AudioVisualizer.Preview.State == (uint)AVStatusEnum.AVDisable) return;
 
             // Ticks are suspended while a preview is captured and sent.
             PreviewTimer.Enabled = false;
