@@ -5,8 +5,7 @@ namespace AudioVisualizerCommonLib
     /// <summary>
     /// Where the settings service is, from the host program's appSettings: "uri" is its base address and
     /// "signalr_route" its SignalR path (the same keys as the visualizer program's). Without them, the example
-    /// service host's defaults. Read once per process (under Mono, later reads
-    /// were seen to miss the configuration's appSettings).
+    /// service host's defaults.
     /// </summary>
     internal static class ServiceSettings
     {

@@ -9,7 +9,6 @@ using System.Net.Http;
 using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Web;
 using System.Web.Http.Controllers;
 using System.Web.Http.Dispatcher;
 using Microsoft.AspNet.SignalR;
@@ -48,8 +47,18 @@ namespace AudioVisualizerHost
 
         private async Task<INameValueCollection> ReadFormOnce()
         {
+            string body;
             using (var reader = new StreamReader(_request.InputStream, _request.ContentEncoding))
-                return new NameValues(HttpUtility.ParseQueryString(await reader.ReadToEndAsync()));
+                body = await reader.ReadToEndAsync();
+            // Not System.Web's HttpUtility: under Mono its first use switches the process over to the web
+            // configuration, after which ConfigurationManager.AppSettings reads empty.
+            var form = new NameValueCollection();
+            foreach (string pair in body.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] parts = pair.Split(new[] { '=' }, 2);
+                form.Add(WebUtility.UrlDecode(parts[0]), parts.Length > 1 ? WebUtility.UrlDecode(parts[1]) : "");
+            }
+            return new NameValues(form);
         }
     }
 
