@@ -115,8 +115,6 @@ namespace AudioVisualizerViewModelsLib
                     BitmapImage bitmap = new BitmapImage();
                     using (MemoryStream stream = new MemoryStream(array, 0, array.Length))
                     {
-                        stream.Write(array, 0, array.Length);
-
                         bitmap.BeginInit();
                         bitmap.StreamSource = stream;
                         // OnLoad decodes the whole image during EndInit, so the bitmap stays valid
