@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
@@ -8,13 +9,15 @@ namespace AVGradientColorSelectorControlLib
 {
     /// <summary>
     /// Colour picker of the gradient selector's popup: the current colour and a swatch for each preset colour.
-    /// Setting Color only shows it; picking a swatch sets it and raises ColorChanged.
+    /// Setting Color, or binding it, only shows it; picking a swatch sets it (keeping a binding) and raises ColorChanged.
     /// </summary>
     public class AVColorSelecctorForProperties : UserControl
     {
         private readonly Rectangle current = new Rectangle { Width = 24, Height = 16 };
         private readonly WrapPanel presets = new WrapPanel();
-        private Color color;
+        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(nameof(Color), typeof(Color),
+            typeof(AVColorSelecctorForProperties), new PropertyMetadata(default(Color),
+                (d, e) => ((AVColorSelecctorForProperties)d).current.Fill = new SolidColorBrush((Color)e.NewValue)));
 
         public event EventHandler<ColorPicker.EventArgs<Color>> ColorChanged;
 
@@ -28,12 +31,8 @@ namespace AVGradientColorSelectorControlLib
 
         public Color Color
         {
-            get { return color; }
-            set
-            {
-                color = value;
-                current.Fill = new SolidColorBrush(value);
-            }
+            get { return (Color)GetValue(ColorProperty); }
+            set { SetValue(ColorProperty, value); }
         }
 
         public void PopulatePreDefinedColors(List<Color> colors)
@@ -44,7 +43,7 @@ namespace AVGradientColorSelectorControlLib
                 Button swatch = new Button { Width = 16, Height = 16, Background = new SolidColorBrush(preset) };
                 swatch.Click += (s, e) =>
                 {
-                    Color = preset;
+                    SetCurrentValue(ColorProperty, preset);
                     ColorChanged?.Invoke(this, new ColorPicker.EventArgs<Color>(preset));
                 };
                 presets.Children.Add(swatch);

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Windows.Controls;
 using System.Windows.Media;
 using AudioVisualizerViewModelsLib;
@@ -19,32 +18,6 @@ namespace AudioVisualizerBackgroundUserControlLib
         {
             InitializeComponent();
             colorSelector.PopulatePreDefinedColors(UtilityFunctions.GetAdvancedPresetColors());
-            DataContextChanged += (s, e) =>
-            {
-                if (ViewModel != null) ViewModel.PropertyChanged += ModelChanged;
-                ShowColor();
-            };
-        }
-
-        /// <summary>
-        /// A loaded model, or a new colour on it, is shown in the picker; setting the picker's Color sends nothing.
-        /// </summary>
-        private void ModelChanged(object sender, PropertyChangedEventArgs e)
-        {
-            if (e.PropertyName == nameof(AVBackgroundViewModel.AVBackgroundModel) && ViewModel.AVBackgroundModel != null)
-            {
-                ViewModel.AVBackgroundModel.PropertyChanged += ModelChanged;
-            }
-            ShowColor();
-        }
-
-        private void ShowColor()
-        {
-            RzColor color = ViewModel?.AVBackgroundModel?.Color;
-            if (color != null)
-            {
-                colorSelector.Color = Color.FromRgb(color.Red, color.Green, color.Blue);
-            }
         }
 
         private AVBackgroundViewModel ViewModel => DataContext as AVBackgroundViewModel;
