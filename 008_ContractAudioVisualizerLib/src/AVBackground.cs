@@ -64,8 +64,8 @@ namespace Contract.AudioVisualizerLib
         }
 
         /// <summary>
-        /// Backgrounds is copied into a new list. ColorStops is assigned by reference, so both
-        /// objects share the same stop list and its stops.
+        /// Backgrounds and ColorStops are copied into new lists, so adding or removing entries on
+        /// one object does not change the other; the stops themselves are shared.
         /// </summary>
         public AVBackground(AVBackground other)
         {
@@ -74,7 +74,7 @@ namespace Contract.AudioVisualizerLib
             this.Backgrounds.AddRange(other.Backgrounds);
             Reactive = other.Reactive;
             Brightness = other.Brightness;
-            ColorStops = other.ColorStops;
+            ColorStops = new List<ColorStop>(other.ColorStops);
             Color = other.Color;
         }
 
@@ -95,10 +95,10 @@ namespace Contract.AudioVisualizerLib
             {
                 int hash = 19;
                 hash = hash * 87 + this.ActiveBackground.GetHashCode();
-                hash = hash * 87 + this.Backgrounds.GetHashCode();
+                hash = hash * 87 + this.Backgrounds.SequenceHashCode();
                 hash = hash * 87 + this.Reactive.GetHashCode();
                 hash = hash * 87 + this.Brightness.GetHashCode();
-                hash = hash * 87 + this.ColorStops.GetHashCode();
+                hash = hash * 87 + this.ColorStops.SequenceHashCode();
                 hash = hash * 87 + this.Color.GetHashCode();
                 
                 return hash;

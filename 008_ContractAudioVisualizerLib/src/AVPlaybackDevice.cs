@@ -61,7 +61,7 @@ namespace Contract.AudioVisualizerLib
             {
                 int hash = 19;
                 hash = hash * 87 + this.ActivePlaybackDevice.GetHashCode();
-                hash = hash * 87 + this.PlaybackDevices.GetHashCode();
+                hash = hash * 87 + this.PlaybackDevices.SequenceHashCode();
 
                 return hash;
             }

@@ -60,7 +60,7 @@ namespace Contract.AudioVisualizerLib
             {
                 int hash = 19;
                 hash = hash * 87 + this.State.GetHashCode();
-                hash = hash * 87 + this.Applications.GetHashCode();
+                hash = hash * 87 + this.Applications.SequenceHashCode();
 
                 return hash;
             }

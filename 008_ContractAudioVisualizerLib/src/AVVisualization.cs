@@ -56,8 +56,8 @@ namespace Contract.AudioVisualizerLib
         }
 
         /// <summary>
-        /// Effects is copied into a new list. ColorStops is assigned by reference, so both objects
-        /// share the same stop list.
+        /// Effects and ColorStops are copied into new lists, so adding or removing entries on one
+        /// object does not change the other; the stops themselves are shared.
         /// </summary>
         public AVVisualization(AVVisualization other)
         {
@@ -65,7 +65,7 @@ namespace Contract.AudioVisualizerLib
             this.Effects = new List<string>();
             this.Effects.AddRange(other.Effects);
             this.Brightness = other.Brightness;
-            this.ColorStops = other.ColorStops;
+            this.ColorStops = new List<ColorStop>(other.ColorStops);
             this.Color = other.Color;
 
         }
@@ -87,9 +87,9 @@ namespace Contract.AudioVisualizerLib
             {
                 int hash = 19;
                 hash = hash * 87 + this.ActiveEffect.GetHashCode();
-                hash = hash * 87 + this.Effects.GetHashCode();
+                hash = hash * 87 + this.Effects.SequenceHashCode();
                 hash = hash * 87 + this.Brightness.GetHashCode();
-                hash = hash * 87 + this.ColorStops.GetHashCode();
+                hash = hash * 87 + this.ColorStops.SequenceHashCode();
                 hash = hash * 87 + this.Color.GetHashCode();
                 
                 return hash;

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace Contract.AudioVisualizerLib
@@ -25,17 +26,16 @@ namespace Contract.AudioVisualizerLib
 
         /// <summary>
         /// Decodes the stored bytes into a new Bitmap each time it is called. Callers own the
-        /// result.
+        /// result. The bitmap reads from its stream for as long as it lives, so the stream is left
+        /// open with it.
         /// </summary>
         public Bitmap Bitmap()
         {
             if (ByteArrayImage == null)
                 return null;
 
-            using (MemoryStream ms = new MemoryStream(ByteArrayImage))
-            {
-                return new Bitmap(ms);
-            }
+            MemoryStream ms = new MemoryStream(ByteArrayImage);
+            return new Bitmap(ms);
         }
 
         /// <summary>
@@ -54,14 +54,14 @@ namespace Contract.AudioVisualizerLib
         }
 
         /// <summary>
-        /// Calls GetHashCode on the array, so a null array throws here.
+        /// Hashes the bytes, so images with the same bytes hash alike; a null array counts as 0.
         /// </summary>
         public override int GetHashCode()
         {
             unchecked
             {
                 int hash = 19;
-                hash = hash * 87 + this.ByteArrayImage.GetHashCode();
+                hash = hash * 87 + (this.ByteArrayImage?.SequenceHashCode() ?? 0);
 
                 return hash;
             }
@@ -69,10 +69,14 @@ namespace Contract.AudioVisualizerLib
 
         public override bool Equals(object obj) => Equals(obj as PreviewImage);
 
+        /// <summary>
+        /// Images are equal when both have no array or both arrays hold the same bytes.
+        /// </summary>
         public bool Equals(PreviewImage other)
         {
             return other != null &&
-                   this.ByteArrayImage.Equals(other.ByteArrayImage);
+                   (this.ByteArrayImage == other.ByteArrayImage ||
+                    (this.ByteArrayImage != null && other.ByteArrayImage != null && this.ByteArrayImage.SequenceEqual(other.ByteArrayImage)));
         }
     }
 }

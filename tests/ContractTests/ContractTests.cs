@@ -31,6 +31,7 @@ public class ContractTests
         var clone = av.Clone();
 
         Assert.Equal(av, clone);
+        Assert.Equal(av.GetHashCode(), clone.GetHashCode());
         Assert.Equal(av.ToString(), clone.ToString());
 
         clone.Status.Applications.Add("other");
@@ -58,7 +59,26 @@ public class ContractTests
         new AudioVisualizerMapper().Write(new PreviewImage { ByteArrayImage = bytes });
 
         Assert.True(new AudioVisualizerMapper().Read(out var read));
-        Assert.Equal(bytes, read.ByteArrayImage.Take(bytes.Length));
-        Assert.All(read.ByteArrayImage.Skip(bytes.Length), b => Assert.Equal(0, b));
+        Assert.Equal(bytes, read.ByteArrayImage);
+
+        // A smaller image replaces the larger one whole.
+        new AudioVisualizerMapper().Write(new PreviewImage { ByteArrayImage = new byte[] { 1, 2, 3 } });
+        Assert.True(new AudioVisualizerMapper().Read(out read));
+        Assert.Equal(new byte[] { 1, 2, 3 }, read.ByteArrayImage);
+    }
+
+    [Fact]
+    public void PreviewImagesCompareAndHashByTheirBytes()
+    {
+        var image = new PreviewImage { ByteArrayImage = new byte[] { 1, 2, 3 } };
+        var clone = image.Clone();
+        Assert.Equal(image, clone);
+        Assert.Equal(image.GetHashCode(), clone.GetHashCode());
+
+        var none = new PreviewImage();
+        Assert.Equal(none, new PreviewImage());
+        Assert.Equal(none.GetHashCode(), new PreviewImage().GetHashCode());
+        Assert.NotEqual(none, image);
+        Assert.NotEqual(image, none);
     }
 }
