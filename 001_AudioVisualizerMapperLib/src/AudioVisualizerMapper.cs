@@ -33,6 +33,15 @@ namespace AudioVisualizerMapperLib
             {
                 var length = previewImage.ByteArrayImage.Length;
 
+                // A file left longer by an earlier image is cut to this image's length first, since
+                // the mapping can't be smaller than the file.
+                var file = new FileInfo(FILEPATH);
+                if (file.Exists && file.Length > length)
+                {
+                    using (var stream = file.OpenWrite())
+                        stream.SetLength(length);
+                }
+
                 // Create a memory-mapped file.
                 using (var mmFile = MemoryMappedFile.CreateFromFile(FILEPATH, FileMode.OpenOrCreate, PREVIEW, length))
                 {
@@ -60,8 +69,9 @@ namespace AudioVisualizerMapperLib
                 {
                     using (var accessor = mmFile.CreateViewStream())
                     {
-                        var buffer = new byte[accessor.Length];
-                        accessor.Read(buffer, 0, (int)accessor.Length);
+                        // The view is rounded up to whole pages; the file's length is the image's.
+                        var buffer = new byte[new FileInfo(FILEPATH).Length];
+                        accessor.Read(buffer, 0, buffer.Length);
                         img.ByteArrayImage = buffer;
                     }
                 }
