@@ -171,6 +171,17 @@ public class ServiceTests
     }
 
     [Fact]
+    public void SettersBeforeAnySignInGiveFalse()
+    {
+        var accounts = new Common.IxtelinCentral.Accounts.Accounts();
+        var resolver = new AudioVisualizerLib.Storage.AudioVisualizerDataResolver(
+            new TextLogger(), new Common.Storage.Utility(accounts, Path.GetTempPath()), new Common.Storage.ServerWriter(), accounts);
+
+        Assert.False(resolver.SetAVStatus(new AVStatus { State = 1 }));
+        Assert.Null(resolver.GetAudioVisualizer());
+    }
+
+    [Fact]
     public void DeleteAllRemovesTheStoredSettings()
     {
         using (var service = new Service())

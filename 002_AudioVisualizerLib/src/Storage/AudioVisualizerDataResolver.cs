@@ -39,7 +39,7 @@ namespace AudioVisualizerLib.Storage
             _server = server;
             _accounts = account;
             // Settings are loaded only when the accounts service raises this event; until then
-            // GetAudioVisualizer returns null.
+            // GetAudioVisualizer returns null and the setters return false.
             _accounts.OnPreLoadUserSettings += OnPreLoadUserSettings;
         }
         #endregion
@@ -198,7 +198,7 @@ namespace AudioVisualizerLib.Storage
         /// </summary>
         public bool SetAVBackground(AVBackground bg)
         {
-            if (bg == null)
+            if (bg == null || _audioVisualizer == null)
                 return false;
 
             _audioVisualizer.Background.ActiveBackground = bg.ActiveBackground;
@@ -238,7 +238,7 @@ namespace AudioVisualizerLib.Storage
 
         public bool SetAVPreview(AVPreview preview)
         {
-            if (preview == null)
+            if (preview == null || _audioVisualizer == null)
                 return false;
 
             _audioVisualizer.Preview.State = preview.State;
@@ -254,7 +254,7 @@ namespace AudioVisualizerLib.Storage
 
         public bool SetAVProperties(AVProperties props)
         {
-            if (props == null)
+            if (props == null || _audioVisualizer == null)
                 return false;
 
             _audioVisualizer.Properties.Decay = props.Decay;
@@ -270,7 +270,7 @@ namespace AudioVisualizerLib.Storage
 
         public bool SetAVStatus(AVStatus status)
         {
-            if (status == null)
+            if (status == null || _audioVisualizer == null)
                 return false;
 
             _audioVisualizer.Status.State = status.State;
@@ -290,7 +290,7 @@ namespace AudioVisualizerLib.Storage
 
         public bool SetAVVisualization(AVVisualization vs)
         {
-            if (vs == null)
+            if (vs == null || _audioVisualizer == null)
                 return false;
 
             _audioVisualizer.Visualization.ActiveEffect = vs.ActiveEffect;
@@ -327,7 +327,7 @@ namespace AudioVisualizerLib.Storage
 
         public bool SetAVPlaybackDevice(AVPlaybackDevice device)
         {
-            if (device == null)
+            if (device == null || _audioVisualizer == null)
                 return false;
 
             _audioVisualizer.Device.ActivePlaybackDevice = device.ActivePlaybackDevice;
