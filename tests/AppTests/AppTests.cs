@@ -47,6 +47,8 @@ public sealed class Visualizer : IDisposable
         Environment.SetEnvironmentVariable("AV_ENDPOINTS", Endpoints);
         Environment.SetEnvironmentVariable("AV_CAPTURE_WAV", Tone(Path.Combine(Root, "tone.wav")));
         Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+        // Clients give a lost connection up (and close) after 6 s, the least SignalR allows.
+        Microsoft.AspNet.SignalR.GlobalHost.Configuration.DisconnectTimeout = TimeSpan.FromSeconds(6);
         ExampleHost.Start(null, Path.Combine(Root, "settings"), Path.Combine(Root, "install"));
         _http = new HttpClient { BaseAddress = new Uri(ExampleHost.BaseUrl + "api/AudioVisualizer/") };
         _hub = new HubConnection(ExampleHost.SignalRUrl, useDefaultUrl: false);
@@ -103,6 +105,15 @@ public sealed class Visualizer : IDisposable
         return image.Bitmap();
     }
 
+    /// <summary>Stops the service long enough for its hubs' clients to close, and starts it again.</summary>
+    public void Restart()
+    {
+        ExampleHost.Stop();
+        Thread.Sleep(12000);
+        ExampleHost.Start(null, Path.Combine(Root, "settings"), Path.Combine(Root, "install"));
+        _hub.Start().Wait();
+    }
+
     public static int Running(string name) => Process.GetProcessesByName(name).Length;
 
     public static void Eventually(Func<bool> condition)
@@ -149,6 +160,27 @@ public class AppTests : IClassFixture<Visualizer>
 
         Assert.Equal(new[] { "defaultdevice", "Speakers", "Headphones" }, av.Device.PlaybackDevices.Take(3));
         Assert.Equal(_visualizer.Get(), av);
+        callbacks.Stop();
+    }
+
+    [Fact]
+    public async Task HubsStayStoppedWhenStoppedAndComeBackWithTheService()
+    {
+        var callbacks = new AudioVisualizerCallbackClient { AudioVisualizer = new AudioVisualizer { Properties = null } };
+        Assert.True(await callbacks.InitConnectionAccountsHub());
+        Assert.True(await callbacks.InitConnectionAVHub());
+        AVProperties stored = _visualizer.Get().Properties;
+
+        Assert.True(callbacks.Stop());
+        Thread.Sleep(2000);
+        Assert.True(_visualizer.Put("putavproperties", stored));
+        Thread.Sleep(1000);
+        Assert.Null(callbacks.AudioVisualizer.Properties);
+        Assert.True(await callbacks.Start());
+
+        // Started again, they also reconnect when the service is back after it went away.
+        _visualizer.Restart();
+        Visualizer.Eventually(() => _visualizer.Put("putavproperties", stored) && stored.Equals(callbacks.AudioVisualizer.Properties));
         callbacks.Stop();
     }
 

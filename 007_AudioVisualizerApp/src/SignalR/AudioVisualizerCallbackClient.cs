@@ -61,11 +61,12 @@ namespace AudioVisualizerApp.SignalR
 
         /// <summary>
         /// Builds a new connection and proxy on every call, so handlers must be registered before
-        /// Start for the hub to deliver them. Returns false if the connection does not reach
-        /// Connected.
+        /// Start for the hub to deliver them; the previous connection is disposed. Returns false if
+        /// the connection does not reach Connected.
         /// </summary>
         public async Task<bool> InitConnectionAccountsHub()
         {
+            _hubAccountsConn?.Dispose();
             _hubAccountsConn = new HubConnectionHelper();
             _hubAccounts = _hubAccountsConn.Connection.CreateHubProxy("AccountsHub");
 
@@ -101,6 +102,7 @@ namespace AudioVisualizerApp.SignalR
         /// </summary>
         public async Task<bool> InitConnectionAVHub()
         {
+            _hubAVConn?.Dispose();
             _hubAVConn = new HubConnectionHelper();
             _hubAudioVisualizer = _hubAVConn.Connection.CreateHubProxy("AudioVisualizerHub");
 
@@ -143,8 +145,8 @@ namespace AudioVisualizerApp.SignalR
         /// </summary>
         private async void Connection_ClosedAccountsHub()
         {
-            // Retries until a new connection comes up. An exception from Start ends the loop,
-            // leaving the hub disconnected with only a trace entry.
+            // Retries until a new connection comes up. An attempt whose Start throws, as it does
+            // while the server is unreachable, is traced and tried again.
             try
             {
                 var isConnected = false;
@@ -153,7 +155,14 @@ namespace AudioVisualizerApp.SignalR
                     Trace.TraceInformation("Connection_ClosedAccountsHub: Disconnected, retrying to reconnect...");
                     // Pause between attempts; this blocks the calling thread rather than yielding.
                     Thread.Sleep(500);
-                    isConnected = await InitConnectionAccountsHub();
+                    try
+                    {
+                        isConnected = await InitConnectionAccountsHub();
+                    }
+                    catch (System.Exception ex)
+                    {
+                        Trace.TraceError(string.Format("Connection_ClosedAccountsHub: reconnect failed {0}", ex.Message));
+                    }
 
                     if (isConnected)
                     {
@@ -179,7 +188,14 @@ namespace AudioVisualizerApp.SignalR
                 {
                     Trace.TraceInformation("Connection_ClosedAVHub: Disconnected, retrying to reconnect...");
                     Thread.Sleep(500);
-                    isConnected = await InitConnectionAVHub();
+                    try
+                    {
+                        isConnected = await InitConnectionAVHub();
+                    }
+                    catch (System.Exception ex)
+                    {
+                        Trace.TraceError(string.Format("Connection_ClosedAVHub: reconnect failed {0}", ex.Message));
+                    }
 
                     if (isConnected)
                     {
@@ -287,18 +303,22 @@ namespace AudioVisualizerApp.SignalR
         /// </summary>
         public async Task<bool> Start()
         {
-            // Starts only connections already created and Disconnected; returns true only when
-            // both are Connected. Any exception yields false.
+            // Starts only connections already created and Disconnected, and watches them for a
+            // close again; returns true only when both are Connected. Any exception yields false.
             bool bSuccess = false;
             try
             {
                 if(_hubAccountsConn != null && _hubAccountsConn.Connection.State == ConnectionState.Disconnected)
                 {
                     await _hubAccountsConn.Connection.Start();
+                    _hubAccountsConn.Connection.Closed -= Connection_ClosedAccountsHub;
+                    _hubAccountsConn.Connection.Closed += Connection_ClosedAccountsHub;
                 }
                 if (_hubAVConn != null && _hubAVConn.Connection.State == ConnectionState.Disconnected)
                 {
                     await _hubAVConn.Connection.Start();
+                    _hubAVConn.Connection.Closed -= Connection_ClosedAVHub;
+                    _hubAVConn.Connection.Closed += Connection_ClosedAVHub;
                 }
                 if (_hubAccountsConn != null && _hubAccountsConn.Connection.State == ConnectionState.Connected
                     && _hubAVConn != null && _hubAVConn.Connection.State == ConnectionState.Connected)
@@ -318,12 +338,14 @@ namespace AudioVisualizerApp.SignalR
         /// </summary>
         public bool Stop()
         {
-            // Stops both hubs; if either connection was never created the call ends in the catch
-            // and returns false.
+            // Stops both hubs, without the reconnect that a close starts otherwise; if either
+            // connection was never created the call ends in the catch and returns false.
             bool bSuccess = false;
             try
             {
+                _hubAccountsConn.Connection.Closed -= Connection_ClosedAccountsHub;
                 _hubAccountsConn.Connection.Stop();
+                _hubAVConn.Connection.Closed -= Connection_ClosedAVHub;
                 _hubAVConn.Connection.Stop();
                 bSuccess = true;
             }
