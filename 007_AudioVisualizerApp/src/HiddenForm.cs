@@ -325,10 +325,15 @@ namespace AudioVisualizerApp
             if (AudioVisualizer == null || Updating) return;
             if (AudioVisualizer.Preview.State == (uint)AVStatusEnum.AVDisable) return;
 
-            // Ticks are suspended while a preview is captured and sent.
+            // Ticks are suspended while a preview is captured and sent, and resume also when no
+            // image came.
             PreviewTimer.Enabled = false;
             var image = _audioVisualizer?.Preview();
-            if (image == null) return;
+            if (image == null)
+            {
+                PreviewTimer.Enabled = true;
+                return;
+            }
 
             _signalRClient.PreviewUpdated(image);
             // The previous bitmap is disposed only after the new one has been sent and stored.
