@@ -179,8 +179,9 @@ namespace AudioVisualizerUILib
                 this.objAudioVisualizerVM.Initialize();
             }
             this.DataContext = this.objAudioVisualizerVM;
-            // Subscribed on every load and removed on full unload, so the handler is attached at
-            // most once per load cycle.
+            // Removed first, since a high-contrast unload keeps it, and removed on full unload, so
+            // the handler is attached at most once.
+            UtilityFunctions.LanguageChange -= UtilityFunctions_LanguageChange;
             UtilityFunctions.LanguageChange += UtilityFunctions_LanguageChange;
         }
 

@@ -23,6 +23,9 @@ namespace AudioVisualizerViewModelsLib
             get { return avBackgroundModel; }
             set
             {
+                // The replaced model no longer sends.
+                if (avBackgroundModel != null)
+                    avBackgroundModel.PropertyChanged -= AvVisualizationModel_PropertyChanged;
                 avBackgroundModel = value;
                 OnPropertyChanged("AVBackgroundModel");
 
@@ -68,6 +71,7 @@ namespace AudioVisualizerViewModelsLib
         /// </summary>
         private void UtilityFunctions_LanguageChange()
         {
+            bool wasLoading = IsLoading;
             IsLoading = true;
 
             List<string> backgrounds = AVBackgroundModel.Backgrounds;
@@ -79,7 +83,7 @@ namespace AudioVisualizerViewModelsLib
             AVBackgroundModel.ActiveBackground = null;
             AVBackgroundModel.ActiveBackground = activeBg;            
 
-            IsLoading = false;
+            IsLoading = wasLoading;
         }
 
         private void InitializeCommands()

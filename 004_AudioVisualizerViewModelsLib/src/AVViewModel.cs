@@ -70,6 +70,7 @@ namespace AudioVisualizerViewModelsLib
         /// </summary>
         private void UtilityFunctions_LanguageChange()
         {
+            bool wasLoading = IsLoading;
             IsLoading = true;
             
             List<string> devices = AVPlaybackDeviceModel.PlaybackDevices;
@@ -81,7 +82,7 @@ namespace AudioVisualizerViewModelsLib
             AVPlaybackDeviceModel.ActivePlaybackDevice = null;
             AVPlaybackDeviceModel.ActivePlaybackDevice = activePlaybackDevice;
             
-            IsLoading = false;
+            IsLoading = wasLoading;
         }
 
         private void InitializeCommands()

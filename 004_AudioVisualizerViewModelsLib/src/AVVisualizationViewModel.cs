@@ -26,10 +26,12 @@ namespace AudioVisualizerViewModelsLib
             get => avVisualizationModel;
             set
             {
+                if (avVisualizationModel != null)
+                    avVisualizationModel.PropertyChanged -= AvVisualizationModel_PropertyChanged;
                 avVisualizationModel = value;
                 OnPropertyChanged(nameof(AVVisualizationModel));
-                // The handler is attached to each new model; detaching from the previous model
-                // happens only in Unload.
+                // The handler is attached to each new model; it is detached from the previous
+                // model above and from the last one in Unload.
                 if (value != null)
                 {
                     avVisualizationModel.PropertyChanged += AvVisualizationModel_PropertyChanged;
@@ -81,6 +83,7 @@ namespace AudioVisualizerViewModelsLib
         /// </summary>
         private void UtilityFunctions_LanguageChange()
         {
+            bool wasLoading = IsLoading;
             IsLoading = true;
             var tmpEffects = AVVisualizationModel.Effects;
             var tmpActiveEffect = AVVisualizationModel.ActiveEffect;
@@ -88,7 +91,7 @@ namespace AudioVisualizerViewModelsLib
             AVVisualizationModel.Effects = tmpEffects;
             AVVisualizationModel.ActiveEffect = null;
             AVVisualizationModel.ActiveEffect = tmpActiveEffect;
-            IsLoading = false;
+            IsLoading = wasLoading;
         }
 
         private void DragStarted(object obj)

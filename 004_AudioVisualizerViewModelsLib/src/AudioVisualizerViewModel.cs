@@ -291,8 +291,8 @@ namespace AudioVisualizerViewModelsLib
         }
 
         /// <summary>
-        /// Detaches the section handlers and the hub handler so this instance stops getting events
-        /// after the view unloads.
+        /// Detaches the section handlers, the hub handler and the sync handler so this instance
+        /// stops getting events after the view unloads.
         /// </summary>
         private void Unload(object obj)
         {
@@ -302,6 +302,7 @@ namespace AudioVisualizerViewModelsLib
             AVViewModel.Unload();
             AVPreviewViewModel.Unload();
             audioVisualizerHub.OnAVChanged -= AudioVisualizerHub_OnAVChanged;
+            AccountsClient.Instance().OnPostFirstSyncComplete -= AudioVisualizerViewModel_OnPostFirstSyncComplete;
         }
 
         private void OpenChromaApp(object obj)
@@ -321,15 +322,15 @@ namespace AudioVisualizerViewModelsLib
         }
 
         /// <summary>
-        /// Global state is awaited before the per-app state is set; a failure is logged and
-        /// IsChromaSDKEnabled keeps its old value.
+        /// Global state is awaited before the per-app state, which is awaited too; a failure of
+        /// either is logged and IsChromaSDKEnabled keeps its old value.
         /// </summary>
         private async void EnableChromaApp(object obj)
         {
             try
             {
                 await chromaSDKClient.SetGlobalState(true);
-                chromaSDKClient.SetAppState(AVId, true);
+                await chromaSDKClient.SetAppState(AVId, true);
                 IsChromaSDKEnabled = true;                       
             }
             catch (Exception e)
