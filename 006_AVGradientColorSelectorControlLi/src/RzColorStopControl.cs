@@ -309,7 +309,8 @@ namespace AVGradientColorSelectorControlLib
 
         /// <summary>
         /// Tries to add a stop halfway between the selected stop and the next stop, or 1.0 when the
-        /// selected stop is last. The new stop takes the selected stop's color.
+        /// selected stop is last. The new stop takes the selected stop's color, is selected, and
+        /// the new pattern is raised as a delete's is.
         /// </summary>
         private void btnAdd_Click(object sender, RoutedEventArgs e)
         {
@@ -337,6 +338,10 @@ namespace AVGradientColorSelectorControlLib
                     // after the rebuild.
                     ActiveGradient = cloned;
                     SelectSlider(_Sliders[index]);
+                    if (OnSelectedStopChanged != null)
+                        OnSelectedStopChanged(this, new System.EventArgs());
+                    if (OnPatternChanged != null)
+                        OnPatternChanged(this, new EventArgs());
 
 
                 }
@@ -354,6 +359,10 @@ namespace AVGradientColorSelectorControlLib
                             cloned.GradientStops.Insert(i, new GradientStop((_Sliders[i].Foreground as SolidColorBrush).Color, startStopValue + rangeDistance));
                             ActiveGradient = cloned;
                             SelectSlider(_Sliders[i]);
+                            if (OnSelectedStopChanged != null)
+                                OnSelectedStopChanged(this, new System.EventArgs());
+                            if (OnPatternChanged != null)
+                                OnPatternChanged(this, new EventArgs());
                             break;
 
 
@@ -453,6 +462,7 @@ namespace AVGradientColorSelectorControlLib
                 EnableAddButton();
                 EnableDeleteButton();
                 SelectFirstSlider();
+                UpdateSliderRanges();
 
                 if (OnPatternChanged != null)
                     OnPatternChanged(this, new EventArgs());
@@ -500,7 +510,7 @@ namespace AVGradientColorSelectorControlLib
                 return _IsNullPropertyValue;
             }
             // Null-value mode shows a single grey stop. It rebuilds the sliders without touching
-            // _ActiveGradient, so turning the mode off restores the previous fill.
+            // _ActiveGradient, so turning the mode off restores the previous fill and stops.
             set
             {
                 _IsNullPropertyValue = value;
@@ -521,7 +531,7 @@ namespace AVGradientColorSelectorControlLib
                 else
                 {
                     boxGradient.Fill = _ActiveGradient;
-
+                    GenerateColorStopsBasedOnGradient(_ActiveGradient);
                 }
             }
         }
