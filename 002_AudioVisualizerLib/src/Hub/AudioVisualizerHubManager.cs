@@ -108,6 +108,8 @@ namespace AudioVisualizerLib.Hub
 
         public void OnReconnected(string connectionid)
         {
+            // A reconnect within the timeout had no disconnect before it, so the entry may be there.
+            _clients?.Remove(new AudioVisualizerClient(connectionid));
             _clients?.Add(new AudioVisualizerClient(connectionid));
         }
 
