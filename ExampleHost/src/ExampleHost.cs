@@ -72,7 +72,7 @@ namespace AudioVisualizerHost
             BaseUrl = baseUrl ?? Setting("uri", "http://127.0.0.1:8731/");
             _signalRRoute = Setting("signalr_route", "signalr").Trim('/');
             string storage = Path.Combine(baseDir, storageFolder ?? Setting("storage", "settings"));
-            string install = Path.GetFullPath(Path.Combine(RepositoryRoot(baseDir), installDir ?? Setting("av_install_dir", "007_AudioVisualizerApp/bin")));
+            string install = Path.GetFullPath(Path.Combine(RepositoryRoot(baseDir), installDir ?? Setting("av_install_dir", "AudioVisualizerApp/bin")));
 
             _logger = new TextLogger();
             SetInstallDir(install);

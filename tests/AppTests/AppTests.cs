@@ -38,7 +38,7 @@ public sealed class Visualizer : IDisposable
             Directory.Delete(Root, true);
         string install = Path.Combine(Root, "install", "AudioVisualizer");
         Directory.CreateDirectory(install);
-        foreach (string file in Directory.GetFiles(Path.Combine(Repository(), "007_AudioVisualizerApp", "bin", "AudioVisualizer")))
+        foreach (string file in Directory.GetFiles(Path.Combine(Repository(), "AudioVisualizerApp", "bin", "AudioVisualizer")))
             File.Copy(file, Path.Combine(install, Path.GetFileName(file)));
         File.WriteAllText(Path.Combine(install, "ChromaVisualizer.exe.config"), File.ReadAllText(Path.Combine(install, "ChromaVisualizer.exe.config"))
             .Replace("http://127.0.0.1:8731/", System.Configuration.ConfigurationManager.AppSettings["uri"]).Replace("\"2000\"", "\"500\""));
