@@ -52,11 +52,11 @@ namespace AudioVisualizerLib.Storage
         /// </summary>
         private void OnPreLoadUserSettings(UserSettingsChangedEnum status)
         {
-            Stopwatch v = Stopwatch.StartNew();
+            Stopwatch sw = Stopwatch.StartNew();
             LoadAudioVisualizer();
             OnAVSettingsUpdatedEvent?.Invoke("All");
-            v.Stop();
-            _logger.Debug(string.Format("AudioVisualizerDataResolver: OnPreLoadUserSettings took {0} ms.", v.ElapsedMilliseconds));
+            sw.Stop();
+            _logger.Debug(string.Format("AudioVisualizerDataResolver: OnPreLoadUserSettings took {0} ms.", sw.ElapsedMilliseconds));
         }
         #endregion
 
@@ -68,8 +68,8 @@ namespace AudioVisualizerLib.Storage
         /// </summary>
         private void LoadAudioVisualizer()
         {
-            string s = _util.GetAppSettings();
-            if (string.IsNullOrEmpty(s))
+            string location = _util.GetAppSettings();
+            if (string.IsNullOrEmpty(location))
             {
                 return;
             }
@@ -79,7 +79,7 @@ namespace AudioVisualizerLib.Storage
                 // A fresh instance is created before the read so a failed read does not leave the
                 // previous user's values behind.
                 _audioVisualizer = new AudioVisualizer();
-                if (_server.Read(s, _AUDIOVISUALIZER, ref _audioVisualizer))
+                if (_server.Read(location, _AUDIOVISUALIZER, ref _audioVisualizer))
                     _logger.Info("LoadAudioVisualizer: Successfully loaded audio visualizer.");
                 else
                 {
@@ -155,31 +155,31 @@ namespace AudioVisualizerLib.Storage
         /// </summary>
         private bool SaveAudioVisualizer()
         {
-            bool b = false;
+            bool saved = false;
             try
             {
-                string s = _util.GetAppSettings();
-                if (string.IsNullOrEmpty(s))
+                string location = _util.GetAppSettings();
+                if (string.IsNullOrEmpty(location))
                     return false;
 
-                if (_server.Write(s, _AUDIOVISUALIZER, _audioVisualizer))
+                if (_server.Write(location, _AUDIOVISUALIZER, _audioVisualizer))
                 {
                     _logger.Info("SaveAudioVisualizer: Successfully updated AudioVisualizer");
-                    b = true;
+                    saved = true;
                 }
                 else
                 {
                     _logger.Error("SaveAudioVisualizer: Failed to write default audio visualizer to storage.");
-                    b = false;
+                    saved = false;
                 }
             }
             catch (Exception e)
             {
                 _logger.Error($"SaveAudioVisualizer: Exception occured during writing of default audio visualizer to storage. {e.Message}");
-                b = false;
+                saved = false;
             }
 
-            return b;
+            return saved;
         }
         #endregion
 
@@ -354,11 +354,11 @@ namespace AudioVisualizerLib.Storage
 
             try
             {
-                string s = _util.GetAppSettings();
-                if (string.IsNullOrEmpty(s))
+                string location = _util.GetAppSettings();
+                if (string.IsNullOrEmpty(location))
                     return false;
 
-                if (_server.Delete(s, _AUDIOVISUALIZER))
+                if (_server.Delete(location, _AUDIOVISUALIZER))
                 {
                     _logger.Info("DeleteAll: Successfully deleted AudioVisualizer");
                     result = true;
