@@ -465,10 +465,10 @@ namespace AudioVisualizerLib.Common
         {
             // Matching is by process name without ".exe" and for any user's session, so any
             // running process with that name counts as already started.
-            Process[] pname = Process.GetProcessesByName( Path.GetFileNameWithoutExtension( AV_PROCESS ) );
+            Process[] processes = Process.GetProcessesByName( Path.GetFileNameWithoutExtension( AV_PROCESS ) );
 
             // if the process is already running, then exit.
-            if ( pname.Length > 0 )
+            if ( processes.Length > 0 )
             {
                 return;
             }
