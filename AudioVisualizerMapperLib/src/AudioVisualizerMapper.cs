@@ -13,13 +13,13 @@ namespace AudioVisualizerMapperLib
     {
         private const string FILE = "2D49506F-96E3-410B-A73C-68A3CEE9830B";
         private const string PREVIEW = "Preview";
-        private string FILEPATH = string.Empty;
+        private string _filePath = string.Empty;
 
         #region Public Methodes
         public AudioVisualizerMapper()
         {
             // The writer and the reader build this same path, so both reach the same file.
-            FILEPATH = System.IO.Path.GetTempPath() + FILE;
+            _filePath = System.IO.Path.GetTempPath() + FILE;
         }
 
         public void Write(PreviewImage previewImage)
@@ -35,7 +35,7 @@ namespace AudioVisualizerMapperLib
 
                 // A file left longer by an earlier image is cut to this image's length first, since
                 // the mapping can't be smaller than the file.
-                var file = new FileInfo(FILEPATH);
+                var file = new FileInfo(_filePath);
                 if (file.Exists && file.Length > length)
                 {
                     using (var stream = file.OpenWrite())
@@ -43,7 +43,7 @@ namespace AudioVisualizerMapperLib
                 }
 
                 // Create a memory-mapped file.
-                using (var mmFile = MemoryMappedFile.CreateFromFile(FILEPATH, FileMode.OpenOrCreate, PREVIEW, length))
+                using (var mmFile = MemoryMappedFile.CreateFromFile(_filePath, FileMode.OpenOrCreate, PREVIEW, length))
                 {
                     // Create a view of the file.
                     using (var image = mmFile.CreateViewStream(0, length))
@@ -65,12 +65,12 @@ namespace AudioVisualizerMapperLib
                 img = new PreviewImage();
                 // FileMode.Open makes the read fail and return false when nothing has been written
                 // yet.
-                using (var mmFile = MemoryMappedFile.CreateFromFile(FILEPATH, FileMode.Open, PREVIEW))
+                using (var mmFile = MemoryMappedFile.CreateFromFile(_filePath, FileMode.Open, PREVIEW))
                 {
                     using (var accessor = mmFile.CreateViewStream())
                     {
                         // The view is rounded up to whole pages; the file's length is the image's.
-                        var buffer = new byte[new FileInfo(FILEPATH).Length];
+                        var buffer = new byte[new FileInfo(_filePath).Length];
                         accessor.Read(buffer, 0, buffer.Length);
                         img.ByteArrayImage = buffer;
                     }
