@@ -46,10 +46,10 @@ namespace AudioVisualizerMapperLib
                 using (var mmFile = MemoryMappedFile.CreateFromFile(_filePath, FileMode.OpenOrCreate, PREVIEW, length))
                 {
                     // Create a view of the file.
-                    using (var image = mmFile.CreateViewStream(0, length))
+                    using (var view = mmFile.CreateViewStream(0, length))
                     {
                         // Save image to memory-mapped file.
-                        image.Write(previewImage.ByteArrayImage, 0, length);
+                        view.Write(previewImage.ByteArrayImage, 0, length);
                     }
                 }
             }
@@ -67,11 +67,11 @@ namespace AudioVisualizerMapperLib
                 // yet.
                 using (var mmFile = MemoryMappedFile.CreateFromFile(_filePath, FileMode.Open, PREVIEW))
                 {
-                    using (var accessor = mmFile.CreateViewStream())
+                    using (var view = mmFile.CreateViewStream())
                     {
                         // The view is rounded up to whole pages; the file's length is the image's.
                         var buffer = new byte[new FileInfo(_filePath).Length];
-                        accessor.Read(buffer, 0, buffer.Length);
+                        view.Read(buffer, 0, buffer.Length);
                         img.ByteArrayImage = buffer;
                     }
                 }
