@@ -12,7 +12,7 @@ using Contract.Common;
 using Xunit;
 
 /// <summary>
-/// The service module's jobs through its real controller and hub, as the example host serves them over HTTP, with a
+/// The service module through its real controller and hub, as the example host serves them over HTTP, with a
 /// real SignalR client connected.
 /// </summary>
 public class ServiceTests
