@@ -111,9 +111,9 @@ namespace AudioVisualizerViewModelsLib
                 PreviewImage image = null;
                 if (audioVisualizerMapper.Read(out image))
                 {
-                    byte[] array = image.ByteArrayImage;
+                    byte[] imageBytes = image.ByteArrayImage;
                     BitmapImage bitmap = new BitmapImage();
-                    using (MemoryStream stream = new MemoryStream(array, 0, array.Length))
+                    using (MemoryStream stream = new MemoryStream(imageBytes, 0, imageBytes.Length))
                     {
                         bitmap.BeginInit();
                         bitmap.StreamSource = stream;
@@ -138,11 +138,11 @@ namespace AudioVisualizerViewModelsLib
         /// <summary>
         /// Only AVIdle (the program stopped visualizing) marks the preview as stopped; every other status clears PreviewStopped.
         /// </summary>
-        private void AudioVisualizerHub_OnAVChanged(AVStatusEnum obj)
+        private void AudioVisualizerHub_OnAVChanged(AVStatusEnum status)
         {
             if (AVPreviewModel != null)
             {
-                AVPreviewModel.PreviewStopped = (obj == AVStatusEnum.AVIdle);
+                AVPreviewModel.PreviewStopped = (status == AVStatusEnum.AVIdle);
             }
         }
 

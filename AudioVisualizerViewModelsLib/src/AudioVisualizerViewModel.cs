@@ -113,9 +113,9 @@ namespace AudioVisualizerViewModelsLib
             Initialize();
         }
 
-        private async void AVViewModel_OnStateChangedEvent(uint obj)
+        private async void AVViewModel_OnStateChangedEvent(uint state)
         {
-            await CheckIfChromaVisualizerIsON(obj);
+            await CheckIfChromaVisualizerIsON(state);
         }
 
         /// <summary>
@@ -160,9 +160,9 @@ namespace AudioVisualizerViewModelsLib
         /// <summary>
         /// Only an AVEnable notification triggers a reload; any other status is ignored.
         /// </summary>
-        private async void AudioVisualizerHub_OnAVChanged(AVStatusEnum obj)
+        private async void AudioVisualizerHub_OnAVChanged(AVStatusEnum status)
         {
-            if (obj != AVStatusEnum.AVEnable)
+            if (status != AVStatusEnum.AVEnable)
             {
                 return;
             }
@@ -309,13 +309,13 @@ namespace AudioVisualizerViewModelsLib
         {
             // Finds the main tab menu by its element name and switches to the module whose code
             // matches; nothing changes when none matches.
-            var x = (TabMenuVM)((TabMenu)Window.GetWindow(Application.Current.MainWindow)
+            var tabMenuVM = (TabMenuVM)((TabMenu)Window.GetWindow(Application.Current.MainWindow)
                 .FindName("MainTabMenu")).DataContext;
-            foreach (var plugin in x.GetAllPlugins?.ToList())
+            foreach (var plugin in tabMenuVM.GetAllPlugins?.ToList())
             {
                 if (plugin.PluginCode == Constants.RAZER_CHROMABROADCASTER_MODULE)
                 {
-                    x.CurentPlugin = plugin;
+                    tabMenuVM.CurentPlugin = plugin;
                     break;
                 }
             }
