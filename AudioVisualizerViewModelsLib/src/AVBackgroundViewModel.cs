@@ -25,7 +25,7 @@ namespace AudioVisualizerViewModelsLib
             {
                 // The replaced model no longer sends.
                 if (avBackgroundModel != null)
-                    avBackgroundModel.PropertyChanged -= AvVisualizationModel_PropertyChanged;
+                    avBackgroundModel.PropertyChanged -= AvBackgroundModel_PropertyChanged;
                 avBackgroundModel = value;
                 OnPropertyChanged("AVBackgroundModel");
 
@@ -33,7 +33,7 @@ namespace AudioVisualizerViewModelsLib
                 // BackgroundChangedCommand does.
                 if(value != null)
                 {
-                    avBackgroundModel.PropertyChanged += AvVisualizationModel_PropertyChanged;
+                    avBackgroundModel.PropertyChanged += AvBackgroundModel_PropertyChanged;
                 }
             }
         }        
@@ -51,7 +51,7 @@ namespace AudioVisualizerViewModelsLib
             Initialize();
         }
 
-        private void AvVisualizationModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void AvBackgroundModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if(e.PropertyName == "Color")
             {
@@ -162,7 +162,7 @@ namespace AudioVisualizerViewModelsLib
 
             if(avBackgroundModel != null)
             {
-                avBackgroundModel.PropertyChanged -= AvVisualizationModel_PropertyChanged;
+                avBackgroundModel.PropertyChanged -= AvBackgroundModel_PropertyChanged;
             }
         }
     }
