@@ -106,7 +106,7 @@ namespace AudioVisualizerViewModelsLib
                 return;
             }
 
-            avStatusModel.Apps.Remove(obj != null ? obj.ToString() : null);
+            avStatusModel.Apps.Remove(application);
 
             System.Threading.Tasks.Task.Run(() =>
             {
