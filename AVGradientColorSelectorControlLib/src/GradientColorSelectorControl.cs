@@ -105,13 +105,13 @@ namespace AVGradientColorSelectorControlLib
         /// </summary>
         private System.Windows.Media.LinearGradientBrush SelectPattern(bool firstTime)
         {
-            int i = 0;
+            int patternIndex = 0;
             LinearGradientBrush grad = null;
             if (PreDefinedPatternListList.Items.Count > 0 && ActiveGradient != null)
             {
                 if (ActiveGradient.GradientStops.Count > 0)
                 {
-                    i = GetpatternIndex(ActiveGradient);
+                    patternIndex = GetpatternIndex(ActiveGradient);
                 }
                 else if (!firstTime)
                 {
@@ -121,13 +121,13 @@ namespace AVGradientColorSelectorControlLib
                 }
                 // No preset matched. The single custom entry is reused or appended, so repeated
                 // edits never grow the list past one custom item.
-                if (i == -1)
+                if (patternIndex == -1)
                 {
                     if (RzPresetPatterns.Any(p => p.IsCustom == true))
                     {
-                        GradientType g = RzPresetPatterns.Where(p => p.IsCustom == true).FirstOrDefault();
-                        if (g != null)
-                            g.Color = ActiveGradient;
+                        GradientType customPattern = RzPresetPatterns.Where(p => p.IsCustom == true).FirstOrDefault();
+                        if (customPattern != null)
+                            customPattern.Color = ActiveGradient;
                     }
                     else
                     {
@@ -139,8 +139,8 @@ namespace AVGradientColorSelectorControlLib
                 }
                 else
                 {
-                    PreDefinedPatternListList.SelectedIndex = i;
-                    grad = RzPresetPatterns[i].Color;
+                    PreDefinedPatternListList.SelectedIndex = patternIndex;
+                    grad = RzPresetPatterns[patternIndex].Color;
                 }
             }
             return grad;
@@ -248,9 +248,9 @@ namespace AVGradientColorSelectorControlLib
         private static void OnGradChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             LinearGradientBrush grad = (LinearGradientBrush)e.NewValue;
-            LinearGradientBrush gOld = (LinearGradientBrush)e.OldValue;
+            LinearGradientBrush oldGrad = (LinearGradientBrush)e.OldValue;
             // Setting the same brush instance again raises nothing.
-            if (grad != gOld)
+            if (grad != oldGrad)
             {
                 GradientColorSelectorControl ucColorSelector = (GradientColorSelectorControl)d;
                 ucColorSelector.OnGradientChanged(grad);
@@ -330,10 +330,10 @@ namespace AVGradientColorSelectorControlLib
         private void ListBoxItem_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             ListBoxItem item = sender as ListBoxItem;
-            Border b = item.Template.FindName("bdrColor", item) as Border;
-            if (b != null)
+            Border itemBorder = item.Template.FindName("bdrColor", item) as Border;
+            if (itemBorder != null)
             {
-                ActiveGradient = b.Background as LinearGradientBrush;
+                ActiveGradient = itemBorder.Background as LinearGradientBrush;
                 // This is set explicitly because a repeated click on the same brush does not fire
                 // OnGradChanged.
                 selectorColorStops.ActiveGradient = ActiveGradient;
