@@ -149,12 +149,12 @@ namespace AVGradientColorSelectorControlLib
         void _ActiveSlider_Loaded(object sender, RoutedEventArgs e)
         {
 
-            Track t = _ActiveSlider.Template.FindName("PART_Track", _ActiveSlider) as Track;
-            if (t != null)
+            Track track = _ActiveSlider.Template.FindName("PART_Track", _ActiveSlider) as Track;
+            if (track != null)
             {
                 // Thumb width plus 5 px, turned into a fraction of this control's width. For
                 // example, an 11 px thumb on a 200 px control gives 16/200 = 0.08.
-                double sliderTrackWidth = Math.Round((double)t.Thumb.ActualWidth + 5, 0, MidpointRounding.ToEven);
+                double sliderTrackWidth = Math.Round((double)track.Thumb.ActualWidth + 5, 0, MidpointRounding.ToEven);
 
                 _SliderRangeOffset = sliderTrackWidth / this.ActualWidth;
 
@@ -257,11 +257,11 @@ namespace AVGradientColorSelectorControlLib
 
             foreach (Slider slider in _Sliders)
             {
-                SolidColorBrush sb = slider.Foreground as SolidColorBrush;
+                SolidColorBrush stopBrush = slider.Foreground as SolidColorBrush;
                 {
-                    if (sb != null)
+                    if (stopBrush != null)
                     {
-                        brush.GradientStops.Add(new GradientStop(sb.Color, slider.Value));
+                        brush.GradientStops.Add(new GradientStop(stopBrush.Color, slider.Value));
                     }
                 }
             }
@@ -518,11 +518,11 @@ namespace AVGradientColorSelectorControlLib
                 {
                     boxGradient.Fill = new SolidColorBrush(UtilityFunctions.ConvertStringToColor("FF2D2D2D"));
 
-                    LinearGradientBrush gr = new LinearGradientBrush();
-                    gr.StartPoint = new Point(0, 0.5);
-                    gr.EndPoint = new Point(1, 0.5);
-                    gr.GradientStops.Add(new GradientStop(UtilityFunctions.ConvertStringToColor("FF2D2D2D"), 0));
-                    GenerateColorStopsBasedOnGradient(gr);
+                    LinearGradientBrush nullValueGradient = new LinearGradientBrush();
+                    nullValueGradient.StartPoint = new Point(0, 0.5);
+                    nullValueGradient.EndPoint = new Point(1, 0.5);
+                    nullValueGradient.GradientStops.Add(new GradientStop(UtilityFunctions.ConvertStringToColor("FF2D2D2D"), 0));
+                    GenerateColorStopsBasedOnGradient(nullValueGradient);
 
 
 
