@@ -66,8 +66,7 @@ namespace AVGradientColorSelectorControlLib
 
                     _ActiveGradient = value;
                     _ActiveSlider = null;
-                    LinearGradientBrush brush = _ActiveGradient;
-                    GenerateColorStopsBasedOnGradient(brush);
+                    GenerateColorStopsBasedOnGradient(_ActiveGradient);
                     if (OnSelectedStopChanged != null)
                         OnSelectedStopChanged(this, new System.EventArgs());
 
@@ -154,7 +153,7 @@ namespace AVGradientColorSelectorControlLib
             {
                 // Thumb width plus 5 px, turned into a fraction of this control's width. For
                 // example, an 11 px thumb on a 200 px control gives 16/200 = 0.08.
-                double sliderTrackWidth = Math.Round((double)track.Thumb.ActualWidth + 5, 0, MidpointRounding.ToEven);
+                double sliderTrackWidth = Math.Round(track.Thumb.ActualWidth + 5, 0, MidpointRounding.ToEven);
 
                 _SliderRangeOffset = sliderTrackWidth / this.ActualWidth;
 
@@ -455,9 +454,8 @@ namespace AVGradientColorSelectorControlLib
         {
             if (_ActiveSlider != null)
             {
-                Slider sld = _ActiveSlider;
-                _Sliders.Remove(sld);
-                gridStops.Children.Remove(sld);
+                _Sliders.Remove(_ActiveSlider);
+                gridStops.Children.Remove(_ActiveSlider);
                 UpdateGradientFill();
                 EnableAddButton();
                 EnableDeleteButton();
@@ -477,8 +475,7 @@ namespace AVGradientColorSelectorControlLib
         /// </summary>
         private void EnableAddButton()
         {
-            LinearGradientBrush clone = _ActiveGradient.Clone();
-            if (clone.GradientStops.Count == 0 || IsNullPropertyValue)
+            if (_ActiveGradient.GradientStops.Count == 0 || IsNullPropertyValue)
             {
                 btnAdd.IsEnabled = false;
                 IsEnabled = false;

@@ -70,9 +70,7 @@ namespace AVGradientColorSelectorControlLib
             if (CheckForValidity)
             {
 
-                double validvalue = ValidateValue(newValue);
-
-                this.Value = validvalue;
+                this.Value = ValidateValue(newValue);
 
             }
             base.OnValueChanged(oldValue, Value);
