@@ -170,7 +170,6 @@ namespace AudioVisualizerUILib
             {
                 _audioVisualizerClient = new AudioVisualizerClient();
                 _audioVisualizerHub = new AudioVisualizerHub();
-                _audioVisualizerHub = new AudioVisualizerHub();
                 _chromaSDKClient = new ChromaSDKClient();
                 this.objAudioVisualizerVM = new AudioVisualizerViewModel(_audioVisualizerClient, _audioVisualizerHub, _chromaSDKClient);
             }
