@@ -212,15 +212,15 @@ namespace AudioVisualizerApp.SignalR
         /// <summary>
         /// Called when the connection state changes from old to new.
         /// </summary>
-        /// <param name="obj">State Change</param>
-        private void Connection_StateChangedAccountsHub(StateChange obj)
+        /// <param name="change">State Change</param>
+        private void Connection_StateChangedAccountsHub(StateChange change)
         {
-            Trace.TraceInformation(string.Format("Connection_StateChangedAccountsHub: old {0} new {1}", obj.OldState, obj.NewState));
+            Trace.TraceInformation(string.Format("Connection_StateChangedAccountsHub: old {0} new {1}", change.OldState, change.NewState));
         }
 
-        private void Connection_StateChangedAVHub(StateChange obj)
+        private void Connection_StateChangedAVHub(StateChange change)
         {
-            Trace.TraceInformation(string.Format("Connection_StateChangedAVHub: old {0} new {1}", obj.OldState, obj.NewState));
+            Trace.TraceInformation(string.Format("Connection_StateChangedAVHub: old {0} new {1}", change.OldState, change.NewState));
         }
 
         #endregion HubConnectionStateHandlers
