@@ -17,7 +17,7 @@ namespace AudioVisualizerApp.SignalR
     /// </summary>
     public class AudioVisualizerCallbackClient : IHubClient
     {
-        #region _DeclarationRegion
+        #region DeclarationRegion
 
         #region IxtelinHubs
 
