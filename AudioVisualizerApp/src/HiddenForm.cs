@@ -80,10 +80,10 @@ namespace AudioVisualizerApp
 
             // The reset applies only when the effect or background name contains "spectrum" in any
             // letter case.
-            var visualization = AudioVisualizer.Visualization.ActiveEffect.ToUpper().Contains("SPECTRUM");
-            var background = AudioVisualizer.Background.ActiveBackground.ToUpper().Contains("SPECTRUM");
+            var spectrumEffect = AudioVisualizer.Visualization.ActiveEffect.ToUpper().Contains("SPECTRUM");
+            var spectrumBackground = AudioVisualizer.Background.ActiveBackground.ToUpper().Contains("SPECTRUM");
 
-            if (visualization || background)
+            if (spectrumEffect || spectrumBackground)
             {
                 _audioVisualizer?.ResetAnimation(1770);
             }
