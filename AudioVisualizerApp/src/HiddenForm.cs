@@ -206,9 +206,9 @@ namespace AudioVisualizerApp
 
             var found = false;
 
-            foreach (var a in apps)
+            foreach (var app in apps)
             {
-                var name = System.IO.Path.GetFileNameWithoutExtension(a);
+                var name = System.IO.Path.GetFileNameWithoutExtension(app);
                 // GetProcessesByName expects a process name without the ".exe" extension.
                 if (Process.GetProcessesByName(name).Length > 0)
                 {
