@@ -136,7 +136,7 @@ namespace Contract.AudioVisualizerLib
                 "Brightness: " + this.Brightness + Environment.NewLine +
                 "Backgrounds: " + backgrounds + Environment.NewLine +
                 "Reactive: " + this.Reactive.ToString() + Environment.NewLine +
-                "Stops: " + colorStops.ToString() + Environment.NewLine +
+                "Stops: " + colorStops + Environment.NewLine +
                 "Color: " + this.Color.ToString();
         }
     }

@@ -124,7 +124,7 @@ namespace Contract.AudioVisualizerLib
                 "ActiveEffect: " + this.ActiveEffect + Environment.NewLine +
                 "Brightness: " + this.Brightness + Environment.NewLine +
                 "Effects: " + effects + Environment.NewLine +
-                "Stops: " + colorStops.ToString() + Environment.NewLine +
+                "Stops: " + colorStops + Environment.NewLine +
                 "Color: " + this.Color.ToString();
         }
     }
