@@ -1,6 +1,6 @@
 // The module's runtime scaffolding (CRT start-up and exit lists, ATL string manager, module lock) that the
 // file refers to: native functions declared extern and native globals as fixed-address fields, as in
-// Module1.cs. No job reaches them.
+// Module1.cs. The visualizer never calls them.
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;

@@ -12,7 +12,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// The engine's jobs, through the wrapper as the visualizer program calls it.
+// The engine, through the wrapper as the visualizer program calls it.
 public class EngineTests
 {
     private static readonly List<ColorStop> Stops = new List<ColorStop>

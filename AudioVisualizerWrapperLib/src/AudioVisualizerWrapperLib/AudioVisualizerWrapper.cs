@@ -33,7 +33,7 @@ namespace AudioVisualizerWrapperLib
             {
                 if (!constructed)
                 {
-                    // Runs only when agn throws, so the raw block is freed with the same size it
+                    // Runs only when ConstructVisualizer throws, so the raw block is freed with the same size it
                     // was allocated with; after a successful construction the block stays alive.
                     Module1.delete(temp, 328740u);
                 }
