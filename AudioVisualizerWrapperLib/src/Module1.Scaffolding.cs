@@ -16,19 +16,19 @@ internal partial class Module1 {
     internal static __scrt_native_startup_state __scrt_current_native_startup_state;
 
     [FixedAddressValueType]
-    internal static bool xm;
+    internal static bool defaultDomainInitializedPerProcess;
 
     [FixedAddressValueType]
-    internal static bool xt;
+    internal static bool defaultDomainInitializedNative;
 
     [FixedAddressValueType]
-    internal static bool xk;
+    internal static bool defaultDomainEntered;
 
     [FixedAddressValueType]
-    internal static bool xq;
+    internal static bool defaultDomainInitializedNativeFromCctor;
 
     [FixedAddressValueType]
-    internal static int xn;
+    internal static int allDomainsCount;
 
     [FixedAddressValueType]
     internal static unsafe delegate*<void>* yd;
@@ -94,16 +94,16 @@ internal partial class Module1 {
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal extern static bool arg();
+    internal extern static bool HasPerProcess();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal extern static bool arh();
+    internal extern static bool HasNative();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static void ark();
+    internal extern static void InitializeDefaultDomain();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
@@ -115,11 +115,11 @@ internal partial class Module1 {
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static void asb();
+    internal extern static void UninitializeDefaultDomain();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void ary(LanguageSupport* p0);
+    internal unsafe extern static void _Initialize(LanguageSupport* p0);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]

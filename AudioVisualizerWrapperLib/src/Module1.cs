@@ -2646,13 +2646,13 @@ internal partial class Module1 {
     {
         // Native initialization is needed when either condition's work has not yet been done; the
         // second case also requires the native startup state to still be at zero.
-        return arg() && !xm || arh() && !xt && (int)__scrt_current_native_startup_state == 0;
+        return HasPerProcess() && !defaultDomainInitializedPerProcess || HasNative() && !defaultDomainInitializedNative && (int)__scrt_current_native_startup_state == 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool GetInitializedState()
     {
-        return xk;
+        return defaultDomainEntered;
     }
 
     internal static void ResetInitialized()
@@ -2696,7 +2696,7 @@ internal partial class Module1 {
         // The message is set before the work, so a failure inside the call is reported as a
         // default-appdomain failure.
         SetHandleString((nr*)h, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        ark();
+        InitializeDefaultDomain();
     }
 
     [DebuggerStepThrough]
@@ -2722,14 +2722,14 @@ internal partial class Module1 {
         // happen only if the flag shows it was started here, and that flag is cleared so the
         // shutdown cannot run twice.
         _exit_callback();
-        xm = false;
-        if (xq)
+        defaultDomainInitializedPerProcess = false;
+        if (defaultDomainInitializedNativeFromCctor)
         {
             _cexit();
             __scrt_current_native_startup_state = (__scrt_native_startup_state)0;
-            xq = false;
+            defaultDomainInitializedNativeFromCctor = false;
         }
-        xt = false;
+        defaultDomainInitializedNative = false;
         return 0;
     }
 
@@ -2746,11 +2746,11 @@ internal partial class Module1 {
             // The shared domain counter is decremented once per unload. The process-wide teardown
             // runs only when the last domain goes away, and it runs after this domain's own
             // callbacks.
-            bool lastDomain = Interlocked.Decrement(ref xn) == 0;
+            bool lastDomain = Interlocked.Decrement(ref allDomainsCount) == 0;
             RunAppDomainExitCallbacks();
             if (lastDomain)
             {
-                asb();
+                UninitializeDefaultDomain();
             }
         }
     }
@@ -2764,11 +2764,11 @@ internal partial class Module1 {
         {
             // This mirrors DomainUnload when a load fails partway. It undoes the counter increment
             // made by Initialize so the domain count stays balanced.
-            bool lastDomain = Interlocked.Decrement(ref xn) == 0;
+            bool lastDomain = Interlocked.Decrement(ref allDomainsCount) == 0;
             RunAppDomainExitCallbacks();
             if (lastDomain)
             {
-                asb();
+                UninitializeDefaultDomain();
             }
         }
         catch (Exception nestedException)
@@ -2811,10 +2811,10 @@ internal partial class Module1 {
             }
             finally
             {
-                Interlocked.Increment(ref xn);
+                Interlocked.Increment(ref allDomainsCount);
                 incremented = true;
             }
-            ary(h);
+            _Initialize(h);
         }
         catch (Exception ex)
         {
