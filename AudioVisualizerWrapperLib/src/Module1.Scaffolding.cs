@@ -31,13 +31,13 @@ internal partial class Module1 {
     internal static int allDomainsCount;
 
     [FixedAddressValueType]
-    internal static unsafe delegate*<void>* yd;
+    internal static unsafe delegate*<void>* __onexitbegin_m;
 
     [FixedAddressValueType]
-    internal static unsafe delegate*<void>* yh;
+    internal static unsafe delegate*<void>* __onexitend_m;
 
     [FixedAddressValueType]
-    internal static uint ye;
+    internal static uint __exit_list_size;
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
@@ -45,19 +45,19 @@ internal partial class Module1 {
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static void aaz();
+    internal extern static void AtlModuleExitCallback();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static void agm();
+    internal extern static void VisualizerExitCallback();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static void akd();
+    internal extern static void HelperExitCallback();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static void amc();
+    internal extern static void StringManagerExitCallback();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
@@ -127,13 +127,13 @@ internal partial class Module1 {
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static void aso(object p0);
+    internal extern static void StoreLockObject(object p0);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static object asp();
+    internal extern static object GetLockObject();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static void asq();
+    internal extern static void DestroyLockObject();
 }

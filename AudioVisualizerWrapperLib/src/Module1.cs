@@ -577,7 +577,7 @@ internal partial class Module1 {
 
     internal static unsafe void RegisterAtlModuleExit()
     {
-        _atexit_m((delegate*<void>)(&aaz));
+        _atexit_m((delegate*<void>)(&AtlModuleExitCallback));
     }
 
     [SpecialName]
@@ -1338,7 +1338,7 @@ internal partial class Module1 {
 
     internal static unsafe void RegisterVisualizerExit()
     {
-        _atexit_m((delegate*<void>)(&agm));
+        _atexit_m((delegate*<void>)(&VisualizerExitCallback));
     }
 
     /// <summary>
@@ -1740,7 +1740,7 @@ internal partial class Module1 {
 
     internal static unsafe void RegisterHelperExit()
     {
-        _atexit_m((delegate*<void>)(&akd));
+        _atexit_m((delegate*<void>)(&HelperExitCallback));
     }
 
     internal static unsafe AVHelper* InitHelper(AVHelper* h)
@@ -1933,7 +1933,7 @@ internal partial class Module1 {
 
     internal static unsafe void RegisterStringManagerExit()
     {
-        _atexit_m((delegate*<void>)(&amc));
+        _atexit_m((delegate*<void>)(&StringManagerExitCallback));
     }
 
     internal static unsafe void* GetStringBuffer(ATL.CStringData* h)
@@ -2896,7 +2896,7 @@ internal partial class Module1 {
         // The raw handle is cleared before the new object is stored, so a stale handle is never
         // read alongside the new one.
         lockHandle = null;
-        aso(value);
+        StoreLockObject(value);
     }
 
     [SecurityCritical]
@@ -2904,7 +2904,7 @@ internal partial class Module1 {
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsLockInitialized()
     {
-        return asp() != null;
+        return GetLockObject() != null;
     }
 
     [SecurityCritical]
@@ -2929,7 +2929,7 @@ internal partial class Module1 {
         // When the last reference is dropped, the lock object is torn down.
         if (lockRefCount == 0)
         {
-            asq();
+            DestroyLockObject();
         }
     }
 
@@ -2937,14 +2937,14 @@ internal partial class Module1 {
     [SecurityCritical]
     internal static void EnterLock()
     {
-        Monitor.Enter(asp());
+        Monitor.Enter(GetLockObject());
     }
 
     [SecurityCritical]
     [DebuggerStepThrough]
     internal static void ExitLock()
     {
-        Monitor.Exit(asp());
+        Monitor.Exit(GetLockObject());
     }
 
     [DebuggerStepThrough]
@@ -3101,9 +3101,9 @@ internal partial class Module1 {
             // The initial list holds 128 bytes, which is 32 four-byte entries; this matches the
             // capacity of 32 stored below. Begin and end start equal, so the list is empty.
             IntPtr block = Marshal.AllocHGlobal(128);
-            yd = (delegate*<void>*)EncodePointer(block.ToPointer());
-            yh = yd;
-            ye = 32u;
+            __onexitbegin_m = (delegate*<void>*)EncodePointer(block.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size = 32u;
             result = 1;
         }
         return result;
