@@ -7,7 +7,7 @@ using System.Security;
 
 internal partial class Module1 {
     [FixedAddressValueType]
-    internal static bool rl;
+    internal static bool stringManagerInitialized;
 
     [FixedAddressValueType]
     internal static uint __scrt_native_dllmain_reason;
@@ -61,35 +61,35 @@ internal partial class Module1 {
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static ATL.IAtlStringMgr* abu();
+    internal unsafe extern static ATL.IAtlStringMgr* GetStringManagerInstance();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal extern static void yo(int p0);
+    internal extern static void AtlThrowImpl(int p0);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void aqb(ATL.mg* p0, char* p1, int p2);
+    internal unsafe extern static void SetString(ATL.mg* p0, char* p1, int p2);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void apu(ATL.mg* p0);
+    internal unsafe extern static void DestructSimpleString(ATL.mg* p0);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void apv(ATL.mg* p0, ATL.IAtlStringMgr* p1);
+    internal unsafe extern static void ConstructEmptySimpleString(ATL.mg* p0, ATL.IAtlStringMgr* p1);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void aqf(ATL.mg* p0, int p1);
+    internal unsafe extern static void ForkString(ATL.mg* p0, int p1);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void aqe(ATL.mg* p0, int p1);
+    internal unsafe extern static void ReallocateString(ATL.mg* p0, int p1);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static int aqn(void* p0, uint p1, void* p2, uint p3);
+    internal unsafe extern static int memmove_s(void* p0, uint p1, void* p2, uint p3);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]

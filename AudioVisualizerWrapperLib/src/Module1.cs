@@ -491,7 +491,7 @@ internal partial class Module1 {
         // throws out-of-memory.
         if (*(char**)src != null && copy == null)
         {
-            yo(-2147024882);
+            AtlThrowImpl(-2147024882);
         }
         return h;
     }
@@ -526,7 +526,7 @@ internal partial class Module1 {
         {
             *(ushort*)h = 10;
             *(int*)((byte*)h + 8) = hr;
-            yo(hr);
+            AtlThrowImpl(hr);
         }
         return h;
     }
@@ -543,7 +543,7 @@ internal partial class Module1 {
         {
             *(ushort*)h = 10;
             *(int*)((byte*)h + 8) = hr;
-            yo(hr);
+            AtlThrowImpl(hr);
         }
     }
 
@@ -684,14 +684,14 @@ internal partial class Module1 {
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool TouchStringManager()
     {
-        abu();
+        GetStringManagerInstance();
         return true;
     }
 
     internal static unsafe void InitializeStringManager()
     {
-        abu();
-        rl = true;
+        GetStringManagerInstance();
+        stringManagerInitialized = true;
     }
 
     internal static unsafe uint EndpointAddRef(CMmEndpointEx* h)
@@ -1957,8 +1957,8 @@ internal partial class Module1 {
 
     internal static unsafe void InitializeStringManagerSecondary()
     {
-        abu();
-        rl = true;
+        GetStringManagerInstance();
+        stringManagerInitialized = true;
     }
 
     internal static unsafe int StringCchCopyW(char* pszDest, uint cchDest, char* pszSrc)
@@ -2185,19 +2185,19 @@ internal partial class Module1 {
 
     internal static unsafe ATL.me* ConstructString(ATL.me* h, char* pszSrc)
     {
-        aqb((ATL.mg*)h, pszSrc, StringLength(pszSrc));
+        SetString((ATL.mg*)h, pszSrc, StringLength(pszSrc));
         return h;
     }
 
     internal static unsafe void DestroyString(ATL.me* h)
     {
-        apu((ATL.mg*)h);
+        DestructSimpleString((ATL.mg*)h);
     }
 
     internal static unsafe ATL.me* InitEmptyString(ATL.me* h)
     {
-        ATL.IAtlStringMgr* manager = abu();
-        apv((ATL.mg*)h, manager);
+        ATL.IAtlStringMgr* manager = GetStringManagerInstance();
+        ConstructEmptySimpleString((ATL.mg*)h, manager);
         return h;
     }
 
@@ -2286,7 +2286,7 @@ internal partial class Module1 {
 
     internal static unsafe ATL.IAtlStringMgr* GetDefaultStringManager()
     {
-        return abu();
+        return GetStringManagerInstance();
     }
 
     internal static unsafe char* GetStringBufferWithLength(ATL.mg* h, int nMinBufferLength)
@@ -2296,7 +2296,7 @@ internal partial class Module1 {
 
     internal static unsafe ATL.mg* ConstructSimpleString(ATL.mg* h, char* pszSrc)
     {
-        aqb(h, pszSrc, StringLength(pszSrc));
+        SetString(h, pszSrc, StringLength(pszSrc));
         return h;
     }
 
@@ -2316,7 +2316,7 @@ internal partial class Module1 {
     {
         if (nLength < 0)
         {
-            yo(-2147024809);
+            AtlThrowImpl(-2147024809);
         }
         // The string header sits 16 bytes before the character pointer. The length is at offset 4,
         // the allocated size at 8 and the reference count at 12.
@@ -2342,7 +2342,7 @@ internal partial class Module1 {
 
     internal static unsafe void SetString(ATL.mg* h, char* pszSrc)
     {
-        aqb(h, pszSrc, StringLength(pszSrc));
+        SetString(h, pszSrc, StringLength(pszSrc));
     }
 
     internal static unsafe void PrepareWriteSlow(ATL.mg* h, int nLength)
@@ -2359,7 +2359,7 @@ internal partial class Module1 {
         // buffer is only reallocated when it is too small.
         if (*(int*)((byte*)data + 12) > 1)
         {
-            aqf(h, nLength);
+            ForkString(h, nLength);
         }
         else
         {
@@ -2381,7 +2381,7 @@ internal partial class Module1 {
                 {
                     newLength = nLength;
                 }
-                aqe(h, newLength);
+                ReallocateString(h, newLength);
             }
         }
     }
@@ -2409,7 +2409,7 @@ internal partial class Module1 {
 
     internal static unsafe void CopyCharsOverlapped(char* pchDest, uint nDestLen, char* pchSrc, int nChars)
     {
-        aqn((void*)pchDest, nDestLen << 1, (void*)pchSrc, (uint)(nChars << 1));
+        memmove_s((void*)pchDest, nDestLen << 1, (void*)pchSrc, (uint)(nChars << 1));
     }
 
     internal static unsafe char* GetStringPointer(ATL.mg* h)
@@ -2419,7 +2419,7 @@ internal partial class Module1 {
 
     internal static void ThrowOutOfMemory()
     {
-        yo(-2147024882);
+        AtlThrowImpl(-2147024882);
     }
 
     internal static unsafe int CopyMemorySafe(void* _Destination, uint _DestinationSize, void* _Source, uint _SourceSize)
