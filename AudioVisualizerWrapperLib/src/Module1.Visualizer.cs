@@ -14,13 +14,13 @@ using Devices;
 internal partial class Module1 {
     // The FFT's constants: pi and 2*pi, set on rfft's first call.
     [FixedAddressValueType]
-    internal static int rd = 1;
+    internal static int fftConstantsPending = 1;
 
     [FixedAddressValueType]
-    internal static float rf;
+    internal static float fftPi;
 
     [FixedAddressValueType]
-    internal static float re;
+    internal static float fftTwoPi;
 
     internal static unsafe CAudioVisualizer* ConstructVisualizer(CAudioVisualizer* h)
     {

@@ -825,16 +825,16 @@ internal partial class Module1 {
     {
         // The pi and 2*pi constants are computed once, from atan(1)*4 and atan(1)*8, and the flag
         // is cleared so later calls reuse them.
-        if (rd != 0)
+        if (fftConstantsPending != 0)
         {
             double quarterPi = Math.Atan(1d);
-            rf = (float)(quarterPi * 4d);
-            re = (float)(quarterPi * 8d);
-            rd = 0;
+            fftPi = (float)(quarterPi * 4d);
+            fftTwoPi = (float)(quarterPi * 8d);
+            fftConstantsPending = 0;
         }
         // The real FFT treats 2N real samples as N complex values. Theta is pi/N, the twiddle step
         // between the N/2 split pairs.
-        float theta = (float)((double)rf / (double)(float)N);
+        float theta = (float)((double)fftPi / (double)(float)N);
         float wr = 1f;
         float wi = 0f;
         float c2;
@@ -954,7 +954,7 @@ internal partial class Module1 {
             {
                 istep = mmax << 1;
                 int sign;
-                // The sign of the angle chooses the direction. The constant re holds 2*pi, so
+                // The sign of the angle chooses the direction. The constant fftTwoPi holds 2*pi, so
                 // theta = +/-2*pi/mmax.
                 if (forward != 0u)
                 {
@@ -964,7 +964,7 @@ internal partial class Module1 {
                 {
                     sign = -mmax;
                 }
-                float theta = (float)((double)re / (double)(float)sign);
+                float theta = (float)((double)fftTwoPi / (double)(float)sign);
                 float wpr = (float)(Math.Pow(Math.Sin(theta * 0.5), 2d) * -2d);
                 float wpi = (float)Math.Sin((double)theta);
                 float wr = 1f;
