@@ -69,23 +69,23 @@ internal partial class Module1 {
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void SetString(ATL.mg* p0, char* p1, int p2);
+    internal unsafe extern static void SetString(ATL.CSimpleStringT* p0, char* p1, int p2);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void DestructSimpleString(ATL.mg* p0);
+    internal unsafe extern static void DestructSimpleString(ATL.CSimpleStringT* p0);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void ConstructEmptySimpleString(ATL.mg* p0, ATL.IAtlStringMgr* p1);
+    internal unsafe extern static void ConstructEmptySimpleString(ATL.CSimpleStringT* p0, ATL.IAtlStringMgr* p1);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void ForkString(ATL.mg* p0, int p1);
+    internal unsafe extern static void ForkString(ATL.CSimpleStringT* p0, int p1);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe extern static void ReallocateString(ATL.mg* p0, int p1);
+    internal unsafe extern static void ReallocateString(ATL.CSimpleStringT* p0, int p1);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]

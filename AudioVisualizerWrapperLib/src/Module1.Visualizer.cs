@@ -31,7 +31,7 @@ internal partial class Module1 {
         }
         *(a.lb**)((byte*)h + 263180) = (a.lb*)((byte*)h + 132108);
         CChromaSDKImpl* chromaSdk = ConstructChromaSdk((CChromaSDKImpl*)@new(8u));
-        InitChromaSdkPointer((std.kq*)((byte*)h + 328728), chromaSdk);
+        InitChromaSdkPointer((std.ChromaSdkUniquePtr*)((byte*)h + 328728), chromaSdk);
         ChromaSdkInitialize(chromaSdk);
         return h;
     }
@@ -44,7 +44,7 @@ internal partial class Module1 {
         {
             DestroyRecorder(recorder);
         }
-        DestroyChromaSdkPointer((std.kq*)((byte*)h + 328728));
+        DestroyChromaSdkPointer((std.ChromaSdkUniquePtr*)((byte*)h + 328728));
     }
 
     internal static unsafe void ChangeAudioDevice(CAudioVisualizer* h, string name)

@@ -1071,12 +1071,12 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe ATL.cb* GetDeviceEnumerator(ATL.ca* h)
+    internal static unsafe ATL.DeviceEnumeratorNoAddRefRelease* GetDeviceEnumerator(ATL.DeviceEnumeratorComPtr* h)
     {
-        return *(ATL.cb**)h;
+        return *(ATL.DeviceEnumeratorNoAddRefRelease**)h;
     }
 
-    internal static unsafe ushort* GetArrayElement(ATL.dh* h, int nIndex)
+    internal static unsafe ushort* GetArrayElement(ATL.UShortArray* h, int nIndex)
     {
         // An out-of-range index raises an array-bounds-exceeded structured exception instead of
         // returning a pointer.
@@ -1088,7 +1088,7 @@ internal partial class Module1 {
         return null;
     }
 
-    internal static unsafe void ClearArray(ATL.dh* h)
+    internal static unsafe void ClearArray(ATL.UShortArray* h)
     {
         // Each data slot is reset; the pointer is nulled only when there was something to free.
         void* data = *(void**)h;
@@ -1101,12 +1101,12 @@ internal partial class Module1 {
         *(int*)((byte*)h + 8) = 0;
     }
 
-    internal static unsafe int GetArraySize(ATL.dh* h)
+    internal static unsafe int GetArraySize(ATL.UShortArray* h)
     {
         return *(int*)((byte*)h + 4);
     }
 
-    internal static unsafe ATL.dh* InitArray(ATL.dh* h)
+    internal static unsafe ATL.UShortArray* InitArray(ATL.UShortArray* h)
     {
         *(int*)h = 0;
         *(int*)((byte*)h + 4) = 0;
@@ -1126,117 +1126,117 @@ internal partial class Module1 {
         return 0;
     }
 
-    internal static unsafe ATL.dq* InitTraceCategory01(ATL.dq* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory01* InitTraceCategory01(ATL.TraceCategory01* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.ds* InitTraceCategory02(ATL.ds* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory02* InitTraceCategory02(ATL.TraceCategory02* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.du* InitTraceCategory03(ATL.du* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory03* InitTraceCategory03(ATL.TraceCategory03* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.dw* InitTraceCategory04(ATL.dw* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory04* InitTraceCategory04(ATL.TraceCategory04* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.dy* InitTraceCategory05(ATL.dy* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory05* InitTraceCategory05(ATL.TraceCategory05* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.ea* InitTraceCategory06(ATL.ea* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory06* InitTraceCategory06(ATL.TraceCategory06* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.ec* InitTraceCategory07(ATL.ec* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory07* InitTraceCategory07(ATL.TraceCategory07* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.ee* InitTraceCategory08(ATL.ee* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory08* InitTraceCategory08(ATL.TraceCategory08* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.eg* InitTraceCategory09(ATL.eg* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory09* InitTraceCategory09(ATL.TraceCategory09* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.ei* InitTraceCategory10(ATL.ei* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory10* InitTraceCategory10(ATL.TraceCategory10* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.ek* InitTraceCategory11(ATL.ek* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory11* InitTraceCategory11(ATL.TraceCategory11* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.em* InitTraceCategory12(ATL.em* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory12* InitTraceCategory12(ATL.TraceCategory12* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.eo* InitTraceCategory13(ATL.eo* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory13* InitTraceCategory13(ATL.TraceCategory13* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.eq* InitTraceCategory14(ATL.eq* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory14* InitTraceCategory14(ATL.TraceCategory14* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.es* InitTraceCategory15(ATL.es* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory15* InitTraceCategory15(ATL.TraceCategory15* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.eu* InitTraceCategory16(ATL.eu* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory16* InitTraceCategory16(ATL.TraceCategory16* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.ew* InitTraceCategory17(ATL.ew* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory17* InitTraceCategory17(ATL.TraceCategory17* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.ey* InitTraceCategory18(ATL.ey* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory18* InitTraceCategory18(ATL.TraceCategory18* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.fa* InitTraceCategory19(ATL.fa* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory19* InitTraceCategory19(ATL.TraceCategory19* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.fc* InitTraceCategory20(ATL.fc* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory20* InitTraceCategory20(ATL.TraceCategory20* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.fe* InitTraceCategory21(ATL.fe* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory21* InitTraceCategory21(ATL.TraceCategory21* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.fg* InitTraceCategory22(ATL.fg* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory22* InitTraceCategory22(ATL.TraceCategory22* h, char* pszCategoryName)
     {
         return h;
     }
 
-    internal static unsafe ATL.fi* InitTraceCategory23(ATL.fi* h, char* pszCategoryName)
+    internal static unsafe ATL.TraceCategory23* InitTraceCategory23(ATL.TraceCategory23* h, char* pszCategoryName)
     {
         return h;
     }
@@ -1251,7 +1251,7 @@ internal partial class Module1 {
         return 0;
     }
 
-    internal static unsafe void DestroyArray(ATL.dh* h)
+    internal static unsafe void DestroyArray(ATL.UShortArray* h)
     {
         ClearArray(h);
     }
@@ -1478,17 +1478,17 @@ internal partial class Module1 {
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool HasChromaSdk(std.kq* h)
+    internal static unsafe bool HasChromaSdk(std.ChromaSdkUniquePtr* h)
     {
         return *(CChromaSDKImpl**)h != null;
     }
 
-    internal static unsafe CChromaSDKImpl* ChromaSdkArrow(std.kq* h)
+    internal static unsafe CChromaSDKImpl* ChromaSdkArrow(std.ChromaSdkUniquePtr* h)
     {
         return *(CChromaSDKImpl**)h;
     }
 
-    internal static unsafe void DestroyChromaSdkPointer(std.kq* h)
+    internal static unsafe void DestroyChromaSdkPointer(std.ChromaSdkUniquePtr* h)
     {
         CChromaSDKImpl* chromaSdk = *(CChromaSDKImpl**)h;
         if (chromaSdk != null)
@@ -1498,7 +1498,7 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe std.kq* MoveAssignChromaSdkPointer(std.kq* h, std.kq* _Right)
+    internal static unsafe std.ChromaSdkUniquePtr* MoveAssignChromaSdkPointer(std.ChromaSdkUniquePtr* h, std.ChromaSdkUniquePtr* _Right)
     {
         // Self-assignment is skipped. Otherwise the pointer is taken from the right side first,
         // then the old object on the left is destroyed.
@@ -1511,24 +1511,24 @@ internal partial class Module1 {
         return h;
     }
 
-    internal static unsafe std.kq* InitChromaSdkPointer(std.kq* h, void* nullValue)
+    internal static unsafe std.ChromaSdkUniquePtr* InitChromaSdkPointer(std.ChromaSdkUniquePtr* h, void* nullValue)
     {
         *(int*)h = 0;
         return h;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool HasRecorder(std.kr* h)
+    internal static unsafe bool HasRecorder(std.RecorderUniquePtr* h)
     {
         return *(CAudioRecorder**)h != null;
     }
 
-    internal static unsafe CAudioRecorder* RecorderArrow(std.kr* h)
+    internal static unsafe CAudioRecorder* RecorderArrow(std.RecorderUniquePtr* h)
     {
         return *(CAudioRecorder**)h;
     }
 
-    internal static unsafe std.kr* InitRecorderPointer(std.kr* h, void* nullValue)
+    internal static unsafe std.RecorderUniquePtr* InitRecorderPointer(std.RecorderUniquePtr* h, void* nullValue)
     {
         *(int*)h = 0;
         return h;
@@ -1544,12 +1544,12 @@ internal partial class Module1 {
         return _Val;
     }
 
-    internal static unsafe std.kv* GetChromaSdkDeleter(std.ku* h)
+    internal static unsafe std.ChromaSdkDeleter* GetChromaSdkDeleter(std.ChromaSdkUniquePtrBase* h)
     {
-        return (std.kv*)h;
+        return (std.ChromaSdkDeleter*)h;
     }
 
-    internal static unsafe void ResetChromaSdkPointer(std.kq* h, CChromaSDKImpl* _Ptr)
+    internal static unsafe void ResetChromaSdkPointer(std.ChromaSdkUniquePtr* h, CChromaSDKImpl* _Ptr)
     {
         // The new pointer is stored before the old object is destroyed, so the slot never points
         // at a freed object.
@@ -1562,24 +1562,24 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe CChromaSDKImpl* ReleaseChromaSdkPointer(std.kq* h)
+    internal static unsafe CChromaSDKImpl* ReleaseChromaSdkPointer(std.ChromaSdkUniquePtr* h)
     {
         CChromaSDKImpl* chromaSdk = *(CChromaSDKImpl**)h;
         *(int*)h = 0;
         return chromaSdk;
     }
 
-    internal static unsafe CChromaSDKImpl* GetChromaSdk(std.kq* h)
+    internal static unsafe CChromaSDKImpl* GetChromaSdk(std.ChromaSdkUniquePtr* h)
     {
         return *(CChromaSDKImpl**)h;
     }
 
-    internal static unsafe CChromaSDKImpl* DerefChromaSdk(std.kq* h)
+    internal static unsafe CChromaSDKImpl* DerefChromaSdk(std.ChromaSdkUniquePtr* h)
     {
         return *(CChromaSDKImpl**)h;
     }
 
-    internal static unsafe void DeleteChromaSdk(std.kv* h, CChromaSDKImpl* _Ptr)
+    internal static unsafe void DeleteChromaSdk(std.ChromaSdkDeleter* h, CChromaSDKImpl* _Ptr)
     {
         if (_Ptr != null)
         {
@@ -1588,29 +1588,29 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe CAudioRecorder** GetRecorderSlot(std.kw* h)
+    internal static unsafe CAudioRecorder** GetRecorderSlot(std.RecorderUniquePtrBase* h)
     {
         return (CAudioRecorder**)h;
     }
 
-    internal static unsafe std.kx* GetRecorderDeleter(std.kw* h)
+    internal static unsafe std.RecorderDeleter* GetRecorderDeleter(std.RecorderUniquePtrBase* h)
     {
-        return (std.kx*)h;
+        return (std.RecorderDeleter*)h;
     }
 
-    internal static unsafe CAudioRecorder* ReleaseRecorderPointer(std.kr* h)
+    internal static unsafe CAudioRecorder* ReleaseRecorderPointer(std.RecorderUniquePtr* h)
     {
         CAudioRecorder* recorder = *(CAudioRecorder**)h;
         *(int*)h = 0;
         return recorder;
     }
 
-    internal static unsafe CAudioRecorder* GetRecorder(std.kr* h)
+    internal static unsafe CAudioRecorder* GetRecorder(std.RecorderUniquePtr* h)
     {
         return *(CAudioRecorder**)h;
     }
 
-    internal static unsafe CAudioRecorder* DerefRecorder(std.kr* h)
+    internal static unsafe CAudioRecorder* DerefRecorder(std.RecorderUniquePtr* h)
     {
         return *(CAudioRecorder**)h;
     }
@@ -1627,68 +1627,68 @@ internal partial class Module1 {
         return (void*)h;
     }
 
-    internal static unsafe std.kv* GetChromaSdkDeleterFromPair(std.ky* h)
+    internal static unsafe std.ChromaSdkDeleter* GetChromaSdkDeleterFromPair(std.ChromaSdkCompressedPair* h)
     {
-        return (std.kv*)h;
+        return (std.ChromaSdkDeleter*)h;
     }
 
-    internal static unsafe CChromaSDKImpl** GetChromaSdkSlot(std.ku* h)
-    {
-        return (CChromaSDKImpl**)h;
-    }
-
-    internal static unsafe CChromaSDKImpl** GetChromaSdkSlotAlt(std.ku* h)
+    internal static unsafe CChromaSDKImpl** GetChromaSdkSlot(std.ChromaSdkUniquePtrBase* h)
     {
         return (CChromaSDKImpl**)h;
     }
 
-    internal static unsafe CAudioRecorder** GetRecorderSlotFromPair(std.kz* h)
+    internal static unsafe CChromaSDKImpl** GetChromaSdkSlotAlt(std.ChromaSdkUniquePtrBase* h)
+    {
+        return (CChromaSDKImpl**)h;
+    }
+
+    internal static unsafe CAudioRecorder** GetRecorderSlotFromPair(std.RecorderCompressedPair* h)
     {
         return (CAudioRecorder**)h;
     }
 
-    internal static unsafe std.kx* GetRecorderDeleterFromPair(std.kz* h)
+    internal static unsafe std.RecorderDeleter* GetRecorderDeleterFromPair(std.RecorderCompressedPair* h)
     {
-        return (std.kx*)h;
+        return (std.RecorderDeleter*)h;
     }
 
-    internal static unsafe CAudioRecorder** GetRecorderSlotAlt(std.kw* h)
-    {
-        return (CAudioRecorder**)h;
-    }
-
-    internal static unsafe CChromaSDKImpl** GetChromaSdkSlotFromPair(std.ky* h)
-    {
-        return (CChromaSDKImpl**)h;
-    }
-
-    internal static unsafe CChromaSDKImpl** GetChromaSdkSlotFromPairAlt(std.ky* h)
-    {
-        return (CChromaSDKImpl**)h;
-    }
-
-    internal static unsafe CAudioRecorder** GetRecorderSlotFromPairAlt(std.kz* h)
+    internal static unsafe CAudioRecorder** GetRecorderSlotAlt(std.RecorderUniquePtrBase* h)
     {
         return (CAudioRecorder**)h;
     }
 
-    internal static unsafe std.kv* ForwardChromaSdkDeleter(std.kv* _Arg)
+    internal static unsafe CChromaSDKImpl** GetChromaSdkSlotFromPair(std.ChromaSdkCompressedPair* h)
+    {
+        return (CChromaSDKImpl**)h;
+    }
+
+    internal static unsafe CChromaSDKImpl** GetChromaSdkSlotFromPairAlt(std.ChromaSdkCompressedPair* h)
+    {
+        return (CChromaSDKImpl**)h;
+    }
+
+    internal static unsafe CAudioRecorder** GetRecorderSlotFromPairAlt(std.RecorderCompressedPair* h)
+    {
+        return (CAudioRecorder**)h;
+    }
+
+    internal static unsafe std.ChromaSdkDeleter* ForwardChromaSdkDeleter(std.ChromaSdkDeleter* _Arg)
     {
         return _Arg;
     }
 
-    internal static unsafe std.ku* InitChromaSdkCompressedPair(std.ku* h, CChromaSDKImpl* _Ptr)
+    internal static unsafe std.ChromaSdkUniquePtrBase* InitChromaSdkUniquePtrBase(std.ChromaSdkUniquePtrBase* h, CChromaSDKImpl* _Ptr)
     {
         *(CChromaSDKImpl**)h = _Ptr;
         return h;
     }
 
-    internal static unsafe std.kx* ForwardRecorderDeleter(std.kx* _Arg)
+    internal static unsafe std.RecorderDeleter* ForwardRecorderDeleter(std.RecorderDeleter* _Arg)
     {
         return _Arg;
     }
 
-    internal static unsafe std.kw* InitRecorderCompressedPair(std.kw* h, CAudioRecorder* _Ptr)
+    internal static unsafe std.RecorderUniquePtrBase* InitRecorderUniquePtrBase(std.RecorderUniquePtrBase* h, CAudioRecorder* _Ptr)
     {
         *(CAudioRecorder**)h = _Ptr;
         return h;
@@ -1704,25 +1704,25 @@ internal partial class Module1 {
         return _Val;
     }
 
-    internal static unsafe std.kq* InitChromaSdkPointer(std.kq* h, CChromaSDKImpl* _Ptr)
+    internal static unsafe std.ChromaSdkUniquePtr* InitChromaSdkPointer(std.ChromaSdkUniquePtr* h, CChromaSDKImpl* _Ptr)
     {
         *(CChromaSDKImpl**)h = _Ptr;
         return h;
     }
 
-    internal static unsafe std.kr* InitRecorderPointer(std.kr* h, CAudioRecorder* _Ptr)
+    internal static unsafe std.RecorderUniquePtr* InitRecorderPointer(std.RecorderUniquePtr* h, CAudioRecorder* _Ptr)
     {
         *(CAudioRecorder**)h = _Ptr;
         return h;
     }
 
-    internal static unsafe std.ky* InitChromaSdkPair(std.ky* h, std._Zero_then_variadic_args_t tag, CChromaSDKImpl** n)
+    internal static unsafe std.ChromaSdkCompressedPair* InitChromaSdkPair(std.ChromaSdkCompressedPair* h, std._Zero_then_variadic_args_t tag, CChromaSDKImpl** n)
     {
         *(CChromaSDKImpl**)h = *n;
         return h;
     }
 
-    internal static unsafe std.kz* InitRecorderPair(std.kz* h, std._Zero_then_variadic_args_t tag, CAudioRecorder** n)
+    internal static unsafe std.RecorderCompressedPair* InitRecorderPair(std.RecorderCompressedPair* h, std._Zero_then_variadic_args_t tag, CAudioRecorder** n)
     {
         *(CAudioRecorder**)h = *n;
         return h;
@@ -2025,260 +2025,260 @@ internal partial class Module1 {
         return result;
     }
 
-    internal static unsafe ATL.lo* PartsListArrow(ATL.ln* h)
+    internal static unsafe ATL.PartsListNoAddRefRelease* PartsListArrow(ATL.PartsListComPtr* h)
     {
-        return *(ATL.lo**)h;
+        return *(ATL.PartsListNoAddRefRelease**)h;
     }
 
-    internal static unsafe IPartsList** PartsListAddress(ATL.ln* h)
+    internal static unsafe IPartsList** PartsListAddress(ATL.PartsListComPtr* h)
     {
         return (IPartsList**)h;
     }
 
-    internal static unsafe ATL.lm* InitComPtrBase1(ATL.lm* h)
+    internal static unsafe ATL.ComPtrBase1* InitComPtrBase1(ATL.ComPtrBase1* h)
     {
         *(int*)h = 0;
         return h;
     }
 
-    internal static unsafe IPart* DetachPart(ATL.lq* h)
+    internal static unsafe IPart* DetachPart(ATL.PartComPtr* h)
     {
         IPart* part = *(IPart**)h;
         *(int*)h = 0;
         return part;
     }
 
-    internal static unsafe ATL.lr* PartArrow(ATL.lq* h)
+    internal static unsafe ATL.PartNoAddRefRelease* PartArrow(ATL.PartComPtr* h)
     {
-        return *(ATL.lr**)h;
+        return *(ATL.PartNoAddRefRelease**)h;
     }
 
-    internal static unsafe IPart** PartAddress(ATL.lq* h)
+    internal static unsafe IPart** PartAddress(ATL.PartComPtr* h)
     {
         return (IPart**)h;
     }
 
-    internal static unsafe ATL.ll* InitComPtrBase2(ATL.ll* h)
+    internal static unsafe ATL.ComPtrBase2* InitComPtrBase2(ATL.ComPtrBase2* h)
     {
         *(int*)h = 0;
         return h;
     }
 
-    internal static unsafe ATL.lk* InitComPtrBase3(ATL.lk* h)
+    internal static unsafe ATL.ComPtrBase3* InitComPtrBase3(ATL.ComPtrBase3* h)
     {
         *(int*)h = 0;
         return h;
     }
 
-    internal static unsafe ATL.lt* ConnectorArrow(ATL.ls* h)
+    internal static unsafe ATL.ConnectorNoAddRefRelease* ConnectorArrow(ATL.ConnectorComPtr* h)
     {
-        return *(ATL.lt**)h;
+        return *(ATL.ConnectorNoAddRefRelease**)h;
     }
 
-    internal static unsafe IConnector** ConnectorAddress(ATL.ls* h)
+    internal static unsafe IConnector** ConnectorAddress(ATL.ConnectorComPtr* h)
     {
         return (IConnector**)h;
     }
 
-    internal static unsafe IConnector* GetConnector(ATL.ls* h)
+    internal static unsafe IConnector* GetConnector(ATL.ConnectorComPtr* h)
     {
         return *(IConnector**)h;
     }
 
-    internal static unsafe ATL.lj* InitComPtrBase4(ATL.lj* h)
+    internal static unsafe ATL.ComPtrBase4* InitComPtrBase4(ATL.ComPtrBase4* h)
     {
         *(int*)h = 0;
         return h;
     }
 
-    internal static unsafe ATL.lv* TopologyArrow(ATL.lu* h)
+    internal static unsafe ATL.DeviceTopologyNoAddRefRelease* TopologyArrow(ATL.DeviceTopologyComPtr* h)
     {
-        return *(ATL.lv**)h;
+        return *(ATL.DeviceTopologyNoAddRefRelease**)h;
     }
 
-    internal static unsafe IDeviceTopology** TopologyAddress(ATL.lu* h)
+    internal static unsafe IDeviceTopology** TopologyAddress(ATL.DeviceTopologyComPtr* h)
     {
         return (IDeviceTopology**)h;
     }
 
-    internal static unsafe ATL.li* InitComPtrBase5(ATL.li* h)
+    internal static unsafe ATL.ComPtrBase5* InitComPtrBase5(ATL.ComPtrBase5* h)
     {
         *(int*)h = 0;
         return h;
     }
 
-    internal static unsafe ATL.lx* PropertyStoreArrow(ATL.lw* h)
+    internal static unsafe ATL.PropertyStoreNoAddRefRelease* PropertyStoreArrow(ATL.PropertyStoreComPtr* h)
     {
-        return *(ATL.lx**)h;
+        return *(ATL.PropertyStoreNoAddRefRelease**)h;
     }
 
-    internal static unsafe IPropertyStore** PropertyStoreAddress(ATL.lw* h)
+    internal static unsafe IPropertyStore** PropertyStoreAddress(ATL.PropertyStoreComPtr* h)
     {
         return (IPropertyStore**)h;
     }
 
-    internal static unsafe ATL.lh* InitComPtrBase6(ATL.lh* h)
+    internal static unsafe ATL.ComPtrBase6* InitComPtrBase6(ATL.ComPtrBase6* h)
     {
         *(int*)h = 0;
         return h;
     }
 
-    internal static unsafe ATL.lz* EndpointArrow(ATL.ly* h)
+    internal static unsafe ATL.EndpointNoAddRefRelease* EndpointArrow(ATL.EndpointComPtr* h)
     {
-        return *(ATL.lz**)h;
+        return *(ATL.EndpointNoAddRefRelease**)h;
     }
 
-    internal static unsafe IMMEndpoint** EndpointAddress(ATL.ly* h)
+    internal static unsafe IMMEndpoint** EndpointAddress(ATL.EndpointComPtr* h)
     {
         return (IMMEndpoint**)h;
     }
 
-    internal static unsafe ATL.lg* InitComPtrBase7(ATL.lg* h)
+    internal static unsafe ATL.ComPtrBase7* InitComPtrBase7(ATL.ComPtrBase7* h)
     {
         *(int*)h = 0;
         return h;
     }
 
-    internal static unsafe ATL.mb* DeviceArrow(ATL.ma* h)
+    internal static unsafe ATL.DeviceNoAddRefRelease* DeviceArrow(ATL.DeviceComPtr* h)
     {
-        return *(ATL.mb**)h;
+        return *(ATL.DeviceNoAddRefRelease**)h;
     }
 
-    internal static unsafe IMMDevice** DeviceAddress(ATL.ma* h)
+    internal static unsafe IMMDevice** DeviceAddress(ATL.DeviceComPtr* h)
     {
         return (IMMDevice**)h;
     }
 
-    internal static unsafe ATL.lf* InitComPtrBase8(ATL.lf* h)
+    internal static unsafe ATL.ComPtrBase8* InitComPtrBase8(ATL.ComPtrBase8* h)
     {
         *(int*)h = 0;
         return h;
     }
 
-    internal static unsafe ATL.md* CollectionArrow(ATL.mc* h)
+    internal static unsafe ATL.DeviceCollectionNoAddRefRelease* CollectionArrow(ATL.DeviceCollectionComPtr* h)
     {
-        return *(ATL.md**)h;
+        return *(ATL.DeviceCollectionNoAddRefRelease**)h;
     }
 
-    internal static unsafe IMMDeviceCollection** CollectionAddress(ATL.mc* h)
+    internal static unsafe IMMDeviceCollection** CollectionAddress(ATL.DeviceCollectionComPtr* h)
     {
         return (IMMDeviceCollection**)h;
     }
 
-    internal static unsafe ATL.le* InitComPtrBase9(ATL.le* h)
+    internal static unsafe ATL.ComPtrBase9* InitComPtrBase9(ATL.ComPtrBase9* h)
     {
         *(int*)h = 0;
         return h;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool EnumeratorEquals(ATL.ca* h, IMMDeviceEnumerator* pT)
+    internal static unsafe bool EnumeratorEquals(ATL.DeviceEnumeratorComPtr* h, IMMDeviceEnumerator* pT)
     {
         return *(void**)h == pT;
     }
 
-    internal static unsafe ATL.ld* InitComPtrBase10(ATL.ld* h)
+    internal static unsafe ATL.ComPtrBase10* InitComPtrBase10(ATL.ComPtrBase10* h)
     {
         *(int*)h = 0;
         return h;
     }
 
-    internal static unsafe ATL.me* ConstructString(ATL.me* h, char* pszSrc)
+    internal static unsafe ATL.CAtlStringW* ConstructString(ATL.CAtlStringW* h, char* pszSrc)
     {
-        SetString((ATL.mg*)h, pszSrc, StringLength(pszSrc));
+        SetString((ATL.CSimpleStringT*)h, pszSrc, StringLength(pszSrc));
         return h;
     }
 
-    internal static unsafe void DestroyString(ATL.me* h)
+    internal static unsafe void DestroyString(ATL.CAtlStringW* h)
     {
-        DestructSimpleString((ATL.mg*)h);
+        DestructSimpleString((ATL.CSimpleStringT*)h);
     }
 
-    internal static unsafe ATL.me* InitEmptyString(ATL.me* h)
+    internal static unsafe ATL.CAtlStringW* InitEmptyString(ATL.CAtlStringW* h)
     {
         ATL.IAtlStringMgr* manager = GetStringManagerInstance();
-        ConstructEmptySimpleString((ATL.mg*)h, manager);
+        ConstructEmptySimpleString((ATL.CSimpleStringT*)h, manager);
         return h;
     }
 
-    internal static unsafe IUnknown** GetUnknownAddress(ATL.dk* h)
+    internal static unsafe IUnknown** GetUnknownAddress(ATL.UnknownComPtr* h)
     {
         return (IUnknown**)h;
     }
 
-    internal static unsafe ATL.bg* InitPointerBase(ATL.bg* h)
+    internal static unsafe ATL.PointerBase* InitPointerBase(ATL.PointerBase* h)
     {
         *(int*)h = 0;
         return h;
     }
 
-    internal static unsafe ATL.ln* InitPartsListPtr(ATL.ln* h)
+    internal static unsafe ATL.PartsListComPtr* InitPartsListPtr(ATL.PartsListComPtr* h)
     {
         *(int*)h = 0;
         return h;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool PartNotEquals(ATL.lq* h, IPart* pT)
+    internal static unsafe bool PartNotEquals(ATL.PartComPtr* h, IPart* pT)
     {
         return *(void**)h != pT;
     }
 
-    internal static unsafe IPart* GetPart(ATL.lq* h)
+    internal static unsafe IPart* GetPart(ATL.PartComPtr* h)
     {
         return *(IPart**)h;
     }
 
-    internal static unsafe void SwapPart(ATL.lq* h, ATL.lq* other)
+    internal static unsafe void SwapPart(ATL.PartComPtr* h, ATL.PartComPtr* other)
     {
         IPart* part = *(IPart**)h;
         *(IPart**)h = *(IPart**)other;
         *(IPart**)other = part;
     }
 
-    internal static unsafe ATL.lq* InitPartPtr(ATL.lq* h)
+    internal static unsafe ATL.PartComPtr* InitPartPtr(ATL.PartComPtr* h)
     {
         *(int*)h = 0;
         return h;
     }
 
-    internal static unsafe ATL.ls* InitConnectorPtr(ATL.ls* h)
+    internal static unsafe ATL.ConnectorComPtr* InitConnectorPtr(ATL.ConnectorComPtr* h)
     {
         *(int*)h = 0;
         return h;
     }
 
-    internal static unsafe ATL.lu* InitTopologyPtr(ATL.lu* h)
+    internal static unsafe ATL.DeviceTopologyComPtr* InitTopologyPtr(ATL.DeviceTopologyComPtr* h)
     {
         *(int*)h = 0;
         return h;
     }
 
-    internal static unsafe ATL.lw* InitPropertyStorePtr(ATL.lw* h)
+    internal static unsafe ATL.PropertyStoreComPtr* InitPropertyStorePtr(ATL.PropertyStoreComPtr* h)
     {
         *(int*)h = 0;
         return h;
     }
 
-    internal static unsafe ATL.ly* InitEndpointPtr(ATL.ly* h)
+    internal static unsafe ATL.EndpointComPtr* InitEndpointPtr(ATL.EndpointComPtr* h)
     {
         *(int*)h = 0;
         return h;
     }
 
-    internal static unsafe ATL.ma* InitDevicePtr(ATL.ma* h)
+    internal static unsafe ATL.DeviceComPtr* InitDevicePtr(ATL.DeviceComPtr* h)
     {
         *(int*)h = 0;
         return h;
     }
 
-    internal static unsafe ATL.mc* InitCollectionPtr(ATL.mc* h)
+    internal static unsafe ATL.DeviceCollectionComPtr* InitCollectionPtr(ATL.DeviceCollectionComPtr* h)
     {
         *(int*)h = 0;
         return h;
     }
 
-    internal static unsafe ATL.ca* InitEnumeratorPtr(ATL.ca* h)
+    internal static unsafe ATL.DeviceEnumeratorComPtr* InitEnumeratorPtr(ATL.DeviceEnumeratorComPtr* h)
     {
         *(int*)h = 0;
         return h;
@@ -2289,30 +2289,30 @@ internal partial class Module1 {
         return GetStringManagerInstance();
     }
 
-    internal static unsafe char* GetStringBufferWithLength(ATL.mg* h, int nMinBufferLength)
+    internal static unsafe char* GetStringBufferWithLength(ATL.CSimpleStringT* h, int nMinBufferLength)
     {
         return PrepareWrite(h, nMinBufferLength);
     }
 
-    internal static unsafe ATL.mg* ConstructSimpleString(ATL.mg* h, char* pszSrc)
+    internal static unsafe ATL.CSimpleStringT* ConstructSimpleString(ATL.CSimpleStringT* h, char* pszSrc)
     {
         SetString(h, pszSrc, StringLength(pszSrc));
         return h;
     }
 
-    internal static unsafe ATL.dk* InitUnknownPtr(ATL.dk* h)
+    internal static unsafe ATL.UnknownComPtr* InitUnknownPtr(ATL.UnknownComPtr* h)
     {
         *(int*)h = 0;
         return h;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool PartEquals(ATL.lq* h, IPart* pT)
+    internal static unsafe bool PartEquals(ATL.PartComPtr* h, IPart* pT)
     {
         return *(void**)h == pT;
     }
 
-    internal static unsafe char* PrepareWrite(ATL.mg* h, int nLength)
+    internal static unsafe char* PrepareWrite(ATL.CSimpleStringT* h, int nLength)
     {
         if (nLength < 0)
         {
@@ -2330,22 +2330,22 @@ internal partial class Module1 {
         return *(char**)h;
     }
 
-    internal static unsafe ATL.CStringData* GetStringData(ATL.mg* h)
+    internal static unsafe ATL.CStringData* GetStringData(ATL.CSimpleStringT* h)
     {
         return (ATL.CStringData*)(*(byte**)h - 16);
     }
 
-    internal static unsafe void AttachStringData(ATL.mg* h, ATL.CStringData* pData)
+    internal static unsafe void AttachStringData(ATL.CSimpleStringT* h, ATL.CStringData* pData)
     {
         *(byte**)h = (byte*)pData + 16;
     }
 
-    internal static unsafe void SetString(ATL.mg* h, char* pszSrc)
+    internal static unsafe void SetString(ATL.CSimpleStringT* h, char* pszSrc)
     {
         SetString(h, pszSrc, StringLength(pszSrc));
     }
 
-    internal static unsafe void PrepareWriteSlow(ATL.mg* h, int nLength)
+    internal static unsafe void PrepareWriteSlow(ATL.CSimpleStringT* h, int nLength)
     {
         ATL.CStringData* data = (ATL.CStringData*)(*(byte**)h - 16);
         int currentLength = *(int*)((byte*)data + 4);
@@ -2412,7 +2412,7 @@ internal partial class Module1 {
         memmove_s((void*)pchDest, nDestLen << 1, (void*)pchSrc, (uint)(nChars << 1));
     }
 
-    internal static unsafe char* GetStringPointer(ATL.mg* h)
+    internal static unsafe char* GetStringPointer(ATL.CSimpleStringT* h)
     {
         return *(char**)h;
     }
@@ -2593,7 +2593,7 @@ internal partial class Module1 {
     }
 
     [SpecialName]
-    internal static unsafe std.nh* CopyPlaceholder(std.nh* h, std.nh* other)
+    internal static unsafe std.Placeholder* CopyPlaceholder(std.Placeholder* h, std.Placeholder* other)
     {
         return h;
     }
