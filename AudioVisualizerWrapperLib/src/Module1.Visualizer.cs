@@ -29,7 +29,7 @@ internal partial class Module1 {
         {
             ((byte*)h)[i] = 0;
         }
-        *(a.lb**)((byte*)h + 263180) = (a.lb*)((byte*)h + 132108);
+        *(CppImplementationDetails.FrameArray**)((byte*)h + 263180) = (CppImplementationDetails.FrameArray*)((byte*)h + 132108);
         CChromaSDKImpl* chromaSdk = ConstructChromaSdk((CChromaSDKImpl*)@new(8u));
         InitChromaSdkPointer((std.ChromaSdkUniquePtr*)((byte*)h + 328728), chromaSdk);
         ChromaSdkInitialize(chromaSdk);

@@ -1,4 +1,4 @@
-using b;
+using CrtImplementationDetails;
 using Devices;
 using System;
 using System.Diagnostics;
@@ -283,7 +283,7 @@ internal partial class Module1 {
     internal unsafe extern static HBITMAP__* CreateBitmap(int p0, int p1, uint p2, uint p3, void* p4);
 
     [SuppressUnmanagedCodeSecurity]
-    internal unsafe static void ChromaSdkShowFrame(CChromaSDKImpl* p0, a.lb* p1)
+    internal unsafe static void ChromaSdkShowFrame(CChromaSDKImpl* p0, CppImplementationDetails.FrameArray* p1)
     {
         if (*(int*)p0 != 0)
         {
@@ -1473,7 +1473,7 @@ internal partial class Module1 {
         CChromaSDKImpl* chromaSdk = *(CChromaSDKImpl**)((byte*)h + 328728);
         if (chromaSdk != null)
         {
-            ChromaSdkShowFrame(chromaSdk, *(a.lb**)((byte*)h + 263180));
+            ChromaSdkShowFrame(chromaSdk, *(CppImplementationDetails.FrameArray**)((byte*)h + 263180));
         }
     }
 
@@ -2600,22 +2600,22 @@ internal partial class Module1 {
 
     internal static void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException)
     {
-        throw new b.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+        throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage)
     {
-        throw new b.ModuleLoadException(errorMessage);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage, Exception innerException)
     {
-        throw new b.ModuleLoadException(errorMessage, innerException);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage, innerException);
     }
 
     internal static void RegisterModuleUninitializer(EventHandler handler)
     {
-        b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+        CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
     }
 
     [SecuritySafeCritical]
@@ -2695,7 +2695,7 @@ internal partial class Module1 {
     {
         // The message is set before the work, so a failure inside the call is reported as a
         // default-appdomain failure.
-        SetHandleString((nr*)h, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        SetHandleString((StringGcRoot*)h, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         InitializeDefaultDomain();
     }
 
@@ -2705,7 +2705,7 @@ internal partial class Module1 {
     {
         // The message is set before the unload handler is registered, so a failure there is
         // reported as a registration failure.
-        SetHandleString((nr*)h, "The C++ module failed to load during registration for the unload events.\n");
+        SetHandleString((StringGcRoot*)h, "The C++ module failed to load during registration for the unload events.\n");
         RegisterModuleUninitializer(new EventHandler(DomainUnload));
     }
 
@@ -2780,14 +2780,14 @@ internal partial class Module1 {
     [SecurityCritical]
     internal static unsafe LanguageSupport* ConstructLanguageSupport(LanguageSupport* h)
     {
-        AllocHandle((nr*)h);
+        AllocHandle((StringGcRoot*)h);
         return h;
     }
 
     [SecurityCritical]
     internal static unsafe void DestructLanguageSupport(LanguageSupport* h)
     {
-        FreeHandle((nr*)h);
+        FreeHandle((StringGcRoot*)h);
     }
 
     [SecurityCritical]
@@ -2804,7 +2804,7 @@ internal partial class Module1 {
         {
             // Each stage stores its own failure message in the handle before doing work, so an
             // exception later reports the right stage.
-            SetHandleString((nr*)h, "The C++ module failed to load.\n");
+            SetHandleString((StringGcRoot*)h, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
@@ -2826,12 +2826,12 @@ internal partial class Module1 {
             }
             // The message reported is whatever stage text was last stored in the handle, so it
             // names the step that failed.
-            ThrowModuleLoadException(GetHandleString((nr*)h), ex);
+            ThrowModuleLoadException(GetHandleString((StringGcRoot*)h), ex);
         }
     }
 
     [SecuritySafeCritical]
-    internal static unsafe string GetHandleString(nr* h)
+    internal static unsafe string GetHandleString(StringGcRoot* h)
     {
         IntPtr pointer = new IntPtr(*(void**)h);
         GCHandle handle = (GCHandle)pointer;
@@ -2840,7 +2840,7 @@ internal partial class Module1 {
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static unsafe nr* SetHandleString(nr* h, string t)
+    internal static unsafe StringGcRoot* SetHandleString(StringGcRoot* h, string t)
     {
         IntPtr pointer = new IntPtr(*(void**)h);
         GCHandle handle = (GCHandle)pointer;
@@ -2850,7 +2850,7 @@ internal partial class Module1 {
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void FreeHandle(nr* h)
+    internal static unsafe void FreeHandle(StringGcRoot* h)
     {
         IntPtr pointer = new IntPtr(*(void**)h);
         GCHandle handle = (GCHandle)pointer;
@@ -2861,7 +2861,7 @@ internal partial class Module1 {
 
     [SecuritySafeCritical]
     [DebuggerStepThrough]
-    internal static unsafe nr* AllocHandle(nr* h)
+    internal static unsafe StringGcRoot* AllocHandle(StringGcRoot* h)
     {
         // The handle starts out targeting null. Later calls replace its target with a message
         // string, and FreeHandle releases it.
@@ -3130,7 +3130,7 @@ internal partial class Module1 {
     [DebuggerStepThrough]
     internal static ModuleHandle GetThisModuleHandle()
     {
-        return typeof(b.ThisModule).Module.ModuleHandle;
+        return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
     }
 
     [DebuggerStepThrough]

@@ -12,7 +12,7 @@ internal struct AVPIXELS { }
 internal struct hsv_tag { }
 internal struct AVHelper { }
 internal struct LanguageSupport { }
-internal struct nr { }
+internal struct StringGcRoot { }
 internal struct HKEY__ { }
 internal struct HINSTANCE__ { }
 internal struct HBITMAP__ { }
@@ -140,12 +140,12 @@ namespace std
     internal struct Placeholder { }
 }
 
-namespace a
+namespace CppImplementationDetails
 {
-    internal struct lb { }
+    internal struct FrameArray { }
 }
 
-namespace b
+namespace CrtImplementationDetails
 {
     internal class ThisModule { }
 
