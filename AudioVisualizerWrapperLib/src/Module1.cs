@@ -865,7 +865,7 @@ internal partial class Module1 {
         // -2*sin^2(theta/2) and wpi = sin(theta). This form loses less precision than applying
         // cos(theta) directly.
         float wpr = (float)(Math.Pow(Math.Sin(theta * 0.5), 2d) * -2d);
-        float wpi = (float)Math.Sin((double)theta);
+        float wpi = (float)Math.Sin(theta);
         // mirrorIndex = 2N + 1 - (2i + 1) pairs bin i with bin N - i, so each iteration updates
         // the symmetric pair together.
         int mirrorBase = N * 2 + 1;
@@ -966,7 +966,7 @@ internal partial class Module1 {
                 }
                 float theta = (float)((double)fftTwoPi / (double)(float)sign);
                 float wpr = (float)(Math.Pow(Math.Sin(theta * 0.5), 2d) * -2d);
-                float wpi = (float)Math.Sin((double)theta);
+                float wpi = (float)Math.Sin(theta);
                 float wr = 1f;
                 float wi = 0f;
                 int m = 0;
@@ -1275,22 +1275,22 @@ internal partial class Module1 {
 
     internal static float sinf(float _X)
     {
-        return (float)Math.Sin((double)_X);
+        return (float)Math.Sin(_X);
     }
 
     internal static float sin(float _Xx)
     {
-        return (float)Math.Sin((double)_Xx);
+        return (float)Math.Sin(_Xx);
     }
 
     internal static float sqrtf(float _X)
     {
-        return (float)Math.Sqrt((double)_X);
+        return (float)Math.Sqrt(_X);
     }
 
     internal static float sqrt(float _Xx)
     {
-        return (float)Math.Sqrt((double)_Xx);
+        return (float)Math.Sqrt(_Xx);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -1494,7 +1494,7 @@ internal partial class Module1 {
         if (chromaSdk != null)
         {
             DestructChromaSdk(chromaSdk);
-            delete((void*)chromaSdk, 8u);
+            delete(chromaSdk, 8u);
         }
     }
 
@@ -1558,7 +1558,7 @@ internal partial class Module1 {
         if (previous != null)
         {
             DestructChromaSdk(previous);
-            delete((void*)previous, 8u);
+            delete(previous, 8u);
         }
     }
 
@@ -1584,7 +1584,7 @@ internal partial class Module1 {
         if (_Ptr != null)
         {
             DestructChromaSdk(_Ptr);
-            delete((void*)_Ptr, 8u);
+            delete(_Ptr, 8u);
         }
     }
 
@@ -1622,9 +1622,9 @@ internal partial class Module1 {
         // set.
         if ((flags & 1u) != 0u)
         {
-            delete((void*)h, 8u);
+            delete(h, 8u);
         }
-        return (void*)h;
+        return h;
     }
 
     internal static unsafe std.ChromaSdkDeleter* GetChromaSdkDeleterFromPair(std.ChromaSdkCompressedPair* h)
@@ -1928,7 +1928,7 @@ internal partial class Module1 {
 
     internal static double Atan2(int _Left, int _Right)
     {
-        return Math.Atan2((double)_Left, (double)_Right);
+        return Math.Atan2(_Left, _Right);
     }
 
     internal static unsafe void RegisterStringManagerExit()
@@ -2404,12 +2404,12 @@ internal partial class Module1 {
     internal static unsafe void CopyChars(char* pchDest, uint nDestLen, char* pchSrc, int nChars)
     {
         // Character counts are doubled to byte counts because each character is 2 bytes.
-        CopyMemorySafe((void*)pchDest, nDestLen << 1, (void*)pchSrc, (uint)(nChars << 1));
+        CopyMemorySafe(pchDest, nDestLen << 1, pchSrc, (uint)(nChars << 1));
     }
 
     internal static unsafe void CopyCharsOverlapped(char* pchDest, uint nDestLen, char* pchSrc, int nChars)
     {
-        memmove_s((void*)pchDest, nDestLen << 1, (void*)pchSrc, (uint)(nChars << 1));
+        memmove_s(pchDest, nDestLen << 1, pchSrc, (uint)(nChars << 1));
     }
 
     internal static unsafe char* GetStringPointer(ATL.CSimpleStringT* h)
@@ -2567,13 +2567,13 @@ internal partial class Module1 {
 
     internal static unsafe void DestroyExceptionPtr(std.exception_ptr* h)
     {
-        __ExceptionPtrDestroy((void*)h);
+        __ExceptionPtrDestroy(h);
     }
 
     [SpecialName]
     internal static unsafe std.exception_ptr* CopyExceptionPtr(std.exception_ptr* h, std.exception_ptr* _Rhs)
     {
-        __ExceptionPtrCopy((void*)h, (void*)_Rhs);
+        __ExceptionPtrCopy(h, _Rhs);
         return h;
     }
 
@@ -2636,7 +2636,7 @@ internal partial class Module1 {
     [SecuritySafeCritical]
     internal static unsafe int InitializeDefaultDomainCallback(void* cookie)
     {
-        GC.KeepAlive((object)int.MaxValue);
+        GC.KeepAlive(int.MaxValue);
         return 0;
     }
 
@@ -2844,7 +2844,7 @@ internal partial class Module1 {
     {
         IntPtr pointer = new IntPtr(*(void**)h);
         GCHandle handle = (GCHandle)pointer;
-        handle.Target = (object)t;
+        handle.Target = t;
         return h;
     }
 
@@ -2865,7 +2865,7 @@ internal partial class Module1 {
     {
         // The handle starts out targeting null. Later calls replace its target with a message
         // string, and FreeHandle releases it.
-        IntPtr pointer = (IntPtr)GCHandle.Alloc((object)null);
+        IntPtr pointer = (IntPtr)GCHandle.Alloc(null);
         *(void**)h = pointer.ToPointer();
         return h;
     }
@@ -2884,7 +2884,7 @@ internal partial class Module1 {
         if (lockHandle != null)
         {
             IntPtr pointer = new IntPtr(lockHandle);
-            return (ValueType)GCHandle.FromIntPtr(pointer);
+            return GCHandle.FromIntPtr(pointer);
         }
         return null;
     }
