@@ -2996,14 +2996,13 @@ internal partial class Module1 {
     [SecurityCritical]
     internal static unsafe int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, delegate*<void>** __ponexitend_e, delegate*<void>** __ponexitbegin_e)
     {
-        bool locked = true;
         delegate*<void> registered = null;
         if (func == null)
         {
             return -1;
         }
         // Without an initialized lock nothing is registered and the result is -1.
-        if (TryEnterLock() == locked)
+        if (TryEnterLock())
         {
             try
             {
@@ -3094,9 +3093,8 @@ internal partial class Module1 {
     [SecurityCritical]
     internal static unsafe int _initatexit_m()
     {
-        bool locked = true;
         int result = 0;
-        if (InitializeLock() == locked)
+        if (InitializeLock())
         {
             // The initial list holds 128 bytes, which is 32 four-byte entries; this matches the
             // capacity of 32 stored below. Begin and end start equal, so the list is empty.
@@ -3113,8 +3111,7 @@ internal partial class Module1 {
     [SecurityCritical]
     internal static unsafe int _initatexit_app_domain()
     {
-        bool locked = true;
-        if (InitializeLock() == locked)
+        if (InitializeLock())
         {
             // This sets up the same 32-entry, 128-byte layout as the process-wide list, but for
             // the per-appdomain exit list. Unlike the process-wide version, this method returns 1
