@@ -14,14 +14,14 @@ namespace AudioVisualizerWrapperLib
         {
             this._audioVisualizer = null;
             // This size must match the one passed to delete below.
-            CAudioVisualizer* temp = (CAudioVisualizer*)Module1.@new(328740u);
+            CAudioVisualizer* block = (CAudioVisualizer*)Module1.@new(328740u);
             bool constructed = false;
             CAudioVisualizer* instance;
             try
             {
-                if (temp != null)
+                if (block != null)
                 {
-                    instance = Module1.ConstructVisualizer(temp);
+                    instance = Module1.ConstructVisualizer(block);
                 }
                 else
                 {
@@ -35,7 +35,7 @@ namespace AudioVisualizerWrapperLib
                 {
                     // Runs only when ConstructVisualizer throws, so the raw block is freed with the same size it
                     // was allocated with; after a successful construction the block stays alive.
-                    Module1.delete(temp, 328740u);
+                    Module1.delete(block, 328740u);
                 }
             }
             // The field is set only after construction completes, and it stays null when the
@@ -76,15 +76,15 @@ namespace AudioVisualizerWrapperLib
 
         public unsafe Bitmap Preview()
         {
-            HBITMAP__ *temp = Module1.PreviewBitmap(this._audioVisualizer);
-            Bitmap __return = new Bitmap(256, 64, PixelFormat.Format32bppRgb);
-            BitmapData bits = __return.LockBits(new Rectangle(0, 0, 256, 64), ImageLockMode.WriteOnly, PixelFormat.Format32bppRgb);
-            Buffer.MemoryCopy(temp, (void*)bits.Scan0, 65536, 65536);
-            __return.UnlockBits(bits);
+            HBITMAP__ *pixels = Module1.PreviewBitmap(this._audioVisualizer);
+            Bitmap bitmap = new Bitmap(256, 64, PixelFormat.Format32bppRgb);
+            BitmapData bits = bitmap.LockBits(new Rectangle(0, 0, 256, 64), ImageLockMode.WriteOnly, PixelFormat.Format32bppRgb);
+            Buffer.MemoryCopy(pixels, (void*)bits.Scan0, 65536, 65536);
+            bitmap.UnlockBits(bits);
             // The pixel block stays with the caller after the copy, so it is freed once the
             // Bitmap exists.
-            Module1.delete((void*)temp, 65536u);
-            return __return;
+            Module1.delete(pixels, 65536u);
+            return bitmap;
         }
 
         [HandleProcessCorruptedStateExceptions]
